@@ -102,10 +102,10 @@ public class StateCharacterList : SingletonMonoBehaviour<StateCharacterList> {
 		if (SingletonMonoBehaviour<MasterCharacterListModel>.Instance.backState == State.GameState.CharacterDeck) {
 			OKButton.SetActive(false);
 		} else if (SingletonMonoBehaviour<MasterCharacterListModel>.Instance.backState == State.GameState.CharacterEnhance && 
-			      SingletonMonoBehaviour<MasterCharacterListModel>.Instance.selectType == MasterCharacterListModel.SelectType.NORMAL) {
+			      SingletonMonoBehaviour<MasterCharacterListModel>.Instance.selectType == MasterCharacterListModel.SelectType.SINGLE) {
 			OKButton.SetActive(false);
 		} else if(SingletonMonoBehaviour<MasterCharacterListModel>.Instance.backState == State.GameState.CharacterEvolve && 
-		          SingletonMonoBehaviour<MasterCharacterListModel>.Instance.selectType == MasterCharacterListModel.SelectType.NORMAL) {
+		          SingletonMonoBehaviour<MasterCharacterListModel>.Instance.selectType == MasterCharacterListModel.SelectType.SINGLE) {
 			OKButton.SetActive(false);
 		}
 

@@ -5,6 +5,16 @@ using UnityEngine;
 /// ステート[DialogTutorialProgress]のスクリプト
 /// </summary>
 public class StateDialogTutorialProgress : SingletonMonoBehaviour<StateDialogTutorialProgress> {
+    /// <summary>
+    /// user_map.tutorial_progress of the two map steps of the tutorial (the values are not in the
+    /// code: the map shows the first guide and the tutorial character at 2, the guide to the name
+    /// button at 5, as StateQuestConfirm, MapCharacter and StateHeader check).
+    /// </summary>
+    public static class StepTutorial {
+        public const int ST_FIRST_02 = 2;
+        public const int ST_SECOND_03 = 5;
+    }
+
     //==============================================================================
     // デリゲート
     //==============================================================================

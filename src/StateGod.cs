@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using MiniJSON;
 using Garveto;
-using State;
+using static State;
 
 public class StateGod : SingletonMonoBehaviour<StateGod>
 {

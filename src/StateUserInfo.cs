@@ -4,7 +4,7 @@ using UnityEngine;
 using Gem;
 using Prime31;
 using Garveto;
-using State;
+using static State;
 
 /// <summary>
 /// State user info.
@@ -45,7 +45,7 @@ public class StateUserInfo : SingletonMonoBehaviour<StateUserInfo> {
 	[SerializeField]
 	private GameObject godButton;
 
-	private MapModel userMapModel;
+	private UserMapModel.MapModel userMapModel;
 
 	private Dictionary<string, UserGodListModel.UserGodModel> userGodListModel;
 	private bool isTutorial;

@@ -107,8 +107,7 @@ public class AssetDownload : SingletonMonoBehaviour<AssetDownload> {
         SingletonMonoBehaviour<StateNowLoading>.Instance.LoadingText = "ろーでぃんぐ";
 
         if (SingletonMonoBehaviour<State>.Instance.CurrentState == State.GameState.Title) {
-          SingletonMonoBehaviour<StateNowLoading>.Instance.InitializeGauge(()=>{
-          });
+          SingletonMonoBehaviour<StateNowLoading>.Instance.InitializeGauge();
         }
         else {
           // Passing false keeps the Finish state and only rearms the flags and timer.

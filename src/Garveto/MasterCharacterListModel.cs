@@ -134,14 +134,14 @@ namespace Garveto
 		/// Values match the type column, and Character builds frame sprite names from the number,
 		/// e.g. 2 gives CharacterTypeFrame_2.
 		/// </summary>
-		public enum CharacterType
+		public static class CharacterType
 		{
-			Hi = 1,
-			Mizu = 2,
-			Kusa = 3,
-			Kaminari = 4,
-			Yami = 5,
-			Sei = 6,
+			public const int HI = 1;
+			public const int MIZU = 2;
+			public const int KUSA = 3;
+			public const int KAMINARI = 4;
+			public const int YAMI = 5;
+			public const int SEI = 6;
 		}
 
 		public struct MasterCharacterModel

@@ -1,0 +1,105 @@
+using UnityEngine;
+using System.Collections.Generic;
+using System;
+using System.Globalization;
+
+namespace Garveto
+{
+	public class MasterItemListModel : SingletonMonoBehaviour<MasterItemListModel>
+	{
+		/// <summary>
+		/// Rows per insert statement: 200 rows of 4 values stay under SQLite's default limit of
+		/// 999 parameters.
+		/// </summary>
+		private const int ROWS_PER_INSERT = 200;
+
+		public void Awake ()
+		{
+			if (this != SingletonMonoBehaviour<MasterItemListModel>.Instance) {
+				Destroy (this);
+				return;
+			}
+			DontDestroyOnLoad (gameObject);
+		}
+
+		public void CreateTable (bool drop = true)
+		{
+			SqliteDatabase sqliteDb = new SqliteDatabase (Application.persistentDataPath + "/db/garveto.db");
+			if (drop) {
+				string drop_sql = "drop table if exists master_item";
+				sqliteDb.ExecuteQuery (drop_sql);
+			}
+			string create_sql = "create table if not exists master_item(item_id int, type int, value int, amount int, primary key(item_id))";
+			sqliteDb.ExecuteQuery (create_sql);
+		}
+
+		public void MultiSet (Dictionary<string, object> master_item_objects)
+		{
+			CreateTable ();
+
+			SqliteDatabase sqliteDb = new SqliteDatabase (Application.persistentDataPath + "/db/garveto.db");
+			List<object> args = new List<object> ();
+			foreach (object obj in master_item_objects.Values) {
+				Dictionary<string, object> master_item_dict = (Dictionary<string, object>)obj;
+				// Entries without item_id are skipped; a repeated item_id keeps the last row written.
+				if (master_item_dict.ContainsKey ("item_id")) {
+					args.Add (ToInteger (master_item_dict ["item_id"]));
+					args.Add (ToInteger (master_item_dict ["type"]));
+					args.Add (ToInteger (master_item_dict ["value"]));
+					args.Add (ToInteger (master_item_dict ["amount"]));
+					if (args.Count == ROWS_PER_INSERT * 4) {
+						InsertRows (sqliteDb, args);
+						args.Clear ();
+					}
+				}
+			}
+			if (0 < args.Count) {
+				InsertRows (sqliteDb, args);
+			}
+		}
+
+		/// <summary>
+		/// One "insert or replace" with a (?, ?, ?, ?) group per row held in args.
+		/// </summary>
+		private static void InsertRows (SqliteDatabase sqliteDb, List<object> args)
+		{
+			string insert_sql = "insert or replace into master_item (item_id, type, value, amount) values ";
+			for (int i = 0; i < args.Count / 4; i++) {
+				insert_sql += (i == 0 ? "" : ", ") + "(?, ?, ?, ?)";
+			}
+			sqliteDb.ExecuteNonQuery (insert_sql, args.ToArray ());
+		}
+
+		private static long ToInteger (object value)
+		{
+			return Convert.ToInt64 (value, CultureInfo.InvariantCulture);
+		}
+
+		public struct MasterItemModel
+		{
+			public int type;
+			public int value;
+			public int amount;
+		}
+
+		/// <summary>
+		/// An unknown id returns a model with type, value and amount 0.
+		/// </summary>
+		public MasterItemModel Get (int item_id)
+		{
+			MasterItemModel master_item;
+			master_item = new MasterItemModel ();
+
+			SqliteDatabase sqliteDb = new SqliteDatabase (Application.persistentDataPath + "/db/garveto.db");
+			string sql = "select * from master_item where item_id = ?";
+			DataTable table = sqliteDb.ExecuteQuery (sql, item_id);
+			foreach (DataRow row in table.Rows) {
+				master_item.type = int.Parse (row ["type"].ToString ());
+				master_item.value = int.Parse (row ["value"].ToString ());
+				master_item.amount = int.Parse (row ["amount"].ToString ());
+			}
+
+			return master_item;
+		}
+	}
+}

@@ -1,0 +1,122 @@
+using UnityEngine;
+using System.Collections.Generic;
+
+namespace Garveto
+{
+	public class MasterTravelListModel : SingletonMonoBehaviour<MasterTravelListModel>
+	{
+		/// <summary>
+		/// Clear time in seconds of the last travel quest, shown on the result screen.
+		/// </summary>
+		public int ClearTime;
+
+		/// <summary>
+		/// Set from the quest_travel_save reply (first_travel_clear, record_update).
+		/// </summary>
+		public bool RecordUpdate;
+		public bool TravelFirstClear;
+
+		/// <summary>
+		/// The travel being played; travelId 0 means a normal quest.
+		/// </summary>
+		public MasterTravelModel stockMasterTravelModel;
+
+		public void Awake ()
+		{
+			if (this != SingletonMonoBehaviour<MasterTravelListModel>.Instance) {
+				Destroy (this);
+				return;
+			}
+			DontDestroyOnLoad (gameObject);
+		}
+
+		public void CreateTable (bool drop = true)
+		{
+			SqliteDatabase sqliteDb = new SqliteDatabase (Application.persistentDataPath + "/db/garveto.db");
+			if (drop) {
+				string drop_sql = "drop table if exists master_travel";
+				sqliteDb.ExecuteQuery (drop_sql);
+			}
+			string create_sql = "create table if not exists master_travel(travel_id int, location_name text, latitude real, longitude real, open_at int, close_at int, primary key(travel_id))";
+			sqliteDb.ExecuteQuery (create_sql);
+		}
+
+		public void MultiSet (Dictionary<string, object> master_travel_objects)
+		{
+			CreateTable ();
+
+			List<object[]> rows = new List<object[]> ();
+			foreach (object obj in master_travel_objects.Values) {
+				Dictionary<string, object> dict = (Dictionary<string, object>)obj;
+				if (dict.ContainsKey ("travel_id")) {
+					rows.Add (new object[] {
+						int.Parse (dict ["travel_id"].ToString ()),
+						System.Convert.ToString (dict ["location_name"]),
+						double.Parse (dict ["latitude"].ToString ()),
+						double.Parse (dict ["longitude"].ToString ()),
+						long.Parse (dict ["open_at"].ToString ()),
+						long.Parse (dict ["close_at"].ToString ())
+					});
+				}
+			}
+			MultiInsert ("insert or replace into master_travel (travel_id, location_name, latitude, longitude, open_at, close_at) ", "?, ?, ?, ?, ?, ?", rows);
+		}
+
+		/// <summary>
+		/// Writes 100 rows a statement ("insert ... select ?, ? union all select ?, ?"), which keeps
+		/// each statement under SQLite's old limit of 999 values; a repeated key keeps the last row.
+		/// </summary>
+		private static void MultiInsert (string insert_sql, string row_sql, List<object[]> rows)
+		{
+			SqliteDatabase sqliteDb = new SqliteDatabase (Application.persistentDataPath + "/db/garveto.db");
+			for (int start = 0; start < rows.Count; start += 100) {
+				string sql = insert_sql;
+				List<object> args = new List<object> ();
+				for (int i = start; i < rows.Count && i < start + 100; i++) {
+					sql += (i == start ? "select " : " union all select ") + row_sql;
+					args.AddRange (rows [i]);
+				}
+				sqliteDb.ExecuteNonQuery (sql, args.ToArray ());
+			}
+		}
+
+		public struct MasterTravelModel
+		{
+			public int travelId;
+			public string locationName;
+			public float latitude;
+			public float longitude;
+			public long openAt;
+			public long closeAt;
+		}
+
+		/// <summary>
+		/// Travels whose window contains now, bounds included, keyed by travelId in travel_id order;
+		/// the home bar shows the first three.
+		/// </summary>
+		public Dictionary<int, MasterTravelModel> GetInSchedule ()
+		{
+			Dictionary<int, MasterTravelModel> master_travel_list = new Dictionary<int, MasterTravelModel> ();
+
+			SqliteDatabase sqliteDb = new SqliteDatabase (Application.persistentDataPath + "/db/garveto.db");
+			string sql = "select * from master_travel order by travel_id asc";
+			DataTable table = sqliteDb.ExecuteQuery (sql);
+
+			long now = TimeUtil.GetUnixTimeNow ();
+			foreach (DataRow row in table.Rows) {
+				MasterTravelModel master_travel;
+				master_travel = new MasterTravelModel ();
+				master_travel.travelId = int.Parse (row ["travel_id"].ToString ());
+				master_travel.locationName = row ["location_name"].ToString ();
+				master_travel.latitude = float.Parse (row ["latitude"].ToString ());
+				master_travel.longitude = float.Parse (row ["longitude"].ToString ());
+				master_travel.openAt = long.Parse (row ["open_at"].ToString ());
+				master_travel.closeAt = long.Parse (row ["close_at"].ToString ());
+				if (master_travel.openAt <= now && now <= master_travel.closeAt) {
+					master_travel_list.Add (master_travel.travelId, master_travel);
+				}
+			}
+			return master_travel_list;
+		}
+	}
+}

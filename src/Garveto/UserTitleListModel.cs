@@ -1,0 +1,90 @@
+using UnityEngine;
+using System;
+using System.Collections.Generic;
+
+namespace Garveto
+{
+	/// <summary>
+	/// The titles the player has earned, one row per title in user_title, rebuilt on each
+	/// MultiSet.
+	/// </summary>
+	public class UserTitleListModel : SingletonMonoBehaviour<UserTitleListModel>
+	{
+		public void Awake() {
+			if (this != SingletonMonoBehaviour<UserTitleListModel>.Instance) {
+				Destroy(this);
+				return;
+			}
+			DontDestroyOnLoad(gameObject);
+		}
+
+		// テーブルを作成
+		public void CreateTable() {
+			var db = new SqliteDatabase(Application.persistentDataPath + "/db/garveto.db");
+			var queryDrop = "drop table if exists user_title";
+			db.ExecuteQuery(queryDrop);
+			var query = "create table if not exists user_title(title_id int, primary key(title_id))";
+			db.ExecuteQuery(query);
+		}
+
+		// Mono.Data.Sqlite binds the ? values of one statement in time that grows with the square of
+		// their number (a batch of Database.MULTI_SET_MAX rows takes seconds), so MultiSet inserts
+		// this many rows per statement.
+		private const int MULTI_SET_ROWS = 10;
+
+		// データセット(MULTI_SET_ROWS件づつまとめて挿入)
+		public void MultiSet(Dictionary<string, object> user_title_objects) {
+			this.CreateTable();
+			var db = new SqliteDatabase(Application.persistentDataPath + "/db/garveto.db");
+
+			var rows = new List<object>();
+			foreach (object object_item in user_title_objects.Values) {
+				Dictionary<string, object> user_title_object = (Dictionary<string, object>) object_item;
+				if (user_title_object.ContainsKey("title_id")) {
+					rows.Add(int.Parse(user_title_object["title_id"].ToString()));
+				}
+			}
+
+			for (int start = 0; start < rows.Count; start += MULTI_SET_ROWS) {
+				var query = "insert or replace into user_title (title_id) ";
+				var args = new List<object>();
+				for (int n = start; n < Math.Min(start + MULTI_SET_ROWS, rows.Count); n++) {
+					query += (n == start ? "SELECT " : "UNION SELECT ") + "? ";
+					args.Add(rows[n]);
+				}
+				db.ExecuteNonQuery(query, args.ToArray());
+			}
+		}
+
+		// 全データをMapで取得
+		public Dictionary<int, UserTitleModel> GetAll() {
+			var models = new Dictionary<int, UserTitleModel>();
+			var db = new SqliteDatabase(Application.persistentDataPath + "/db/garveto.db");
+			var query = "select * from user_title";
+			var dataTable = db.ExecuteQuery(query);
+			foreach (DataRow row in dataTable.Rows) {
+				var model = new UserTitleModel();
+				model.titleId=int.Parse(row["title_id"].ToString());
+				models.Add(model.titleId, model);
+			}
+			return models;
+		}
+
+		// user_titleを取得
+		public UserTitleModel Get(int title_id) {
+			// A title not earned gives titleId 0.
+			var model = new UserTitleModel();
+			var db = new SqliteDatabase(Application.persistentDataPath + "/db/garveto.db");
+			var query = "select * from user_title where title_id = ?";
+			var dataTable = db.ExecuteQuery(query, title_id);
+			foreach (DataRow row in dataTable.Rows) {
+				model.titleId=int.Parse(row["title_id"].ToString());
+			}
+			return model;
+		}
+
+		public struct UserTitleModel {
+			public int titleId;		// 称号ID
+		}
+	}
+}
