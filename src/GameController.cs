@@ -60,12 +60,6 @@ public class GameController : SingletonMonoBehaviour<GameController>
 		SingletonMonoBehaviour<Database>.Instance.DBCopy();
 	}
 
-	private void Start()
-	{
-		// The loading overlay is in the scene from the start; it shows only while something loads.
-		setNowLoadingObject(false);
-	}
-
 	public void setHeaderObject(bool is_active)
 	{
 		header.gameObject.SetActive(is_active);

@@ -1,0 +1,83 @@
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+
+/// <summary>
+/// The game as README starts it, in-process: the game server stand-in on a free loopback port
+/// with a copy of the data that the repo ships, a fresh data folder (a new install), scene "LM"
+/// built by the host, and the host's commands.
+/// </summary>
+public sealed class GameRun : IDisposable
+{
+	public readonly GameServer.Server Server;
+	public readonly string ServerData;
+	public readonly string DataDir;
+	readonly StringWriter output = new StringWriter();
+	readonly Commands commands;
+
+	public GameRun(string location = "35.6812,139.7671")
+	{
+		ServerData = Path.Combine(Path.GetTempPath(), "lm-server-" + Guid.NewGuid().ToString("N"));
+		Directory.CreateDirectory(ServerData);
+		foreach (string file in Directory.GetFiles(ShippedData()))
+			File.Copy(file, Path.Combine(ServerData, Path.GetFileName(file)));
+		Server = new GameServer.Server(ServerData);
+		int port = Server.Start(0);
+		Environment.SetEnvironmentVariable("GAME_SERVER", "http://127.0.0.1:" + port);
+		Environment.SetEnvironmentVariable("GAME_LOCATION", location);
+		DataDir = TestScene.NewDataDir();
+		commands = new Commands(output);
+		Start();
+	}
+
+	static string ShippedData()
+	{
+		for (var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory); dir != null; dir = dir.Parent)
+		{
+			string data = Path.Combine(dir.FullName, "stubs", "GameServer", "data");
+			if (Directory.Exists(data)) return data;
+		}
+		throw new DirectoryNotFoundException("stubs/GameServer/data");
+	}
+
+	/// <summary>Starts the game again on the same data folder, as a player reopening the app.</summary>
+	public void Start()
+	{
+		EngineLoop.Reset();
+		Scene.Build("LM");
+		EngineLoop.Frame();
+	}
+
+	/// <summary>Runs the host's commands; returns what they printed (the screens asked for).</summary>
+	public string Do(params string[] lines)
+	{
+		output.GetStringBuilder().Clear();
+		foreach (string line in lines)
+			commands.Execute(line);
+		return output.ToString();
+	}
+
+	public string Screen()
+	{
+		return Do("screen");
+	}
+
+	/// <summary>Replaces the server's reply for an end point (the data are input).</summary>
+	public void Reply(string endPoint, string json)
+	{
+		File.WriteAllText(Path.Combine(ServerData, endPoint + ".json"), json);
+	}
+
+	/// <summary>The end points the game called, in order.</summary>
+	public string[] Calls()
+	{
+		return Server.Requests.Where(r => r.EndPoint != null).Select(r => r.EndPoint).ToArray();
+	}
+
+	public void Dispose()
+	{
+		Server.Stop();
+		EngineLoop.Reset();
+	}
+}
