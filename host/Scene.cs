@@ -36,14 +36,17 @@ public static class Scene
 	// Saved inactive in the scene: GameController shows them (their Awake and Start wait until then).
 	static readonly string[] Overlays = { "StateHeader", "StateFooter", "StateNowLoading" };
 
-	// Prefabs whose scripts are not named by their path: the scripts the code reaches right after loading them.
+	// Prefabs whose scripts are not named by their path: the scripts the code reaches right after
+	// loading them. "Class.field": what the blank object of that field carries, where the code
+	// reaches components on it (GetComponent, or a clone of it).
 	static readonly Dictionary<string, string[]> PrefabTable = new Dictionary<string, string[]> {
 		{ "UIQuest", new[] { "StateQuest", "StateQuestNumber", "StateQuestEnemy", "StateQuestSkill", "StateQuestCombo",
 			"StateQuestHP", "StateQuestAttack", "StateQuestScore", "StateQuestBoard", "StateQuestCamera", "StateQuestMap",
 			"StateQuestCharacter", "StateQuestTutorial" } },
 		{ "UIHome", new[] { "StateHome", "StateHomeBar" } },
 		{ "UIUserInfo", new[] { "StateUserInfo", "StateUserInfoSNS" } },
-		{ "UIDialogRetire", new[] { "StateDialogYesNo" } },
+		{ "UIDialogYesNo", new[] { "StateDialogYesNo", "Animation" } },
+		{ "UIDialogRetire", new[] { "StateDialogYesNo", "Animation" } },
 		{ "UIDialogRankUp", new[] { "StateDialog" } },
 		{ "UIDialogFirstClear", new[] { "StateDialog" } },
 		{ "UIDialogHowToPlay", new[] { "StateDialog" } },
@@ -52,6 +55,22 @@ public static class Scene
 		{ "UIDialogQuestGodLose", new[] { "StateDialogQuestGodResult" } },
 		{ "UIQuestConfirmSubspecies", new[] { "StateQuestConfirm" } },
 		{ "UIMaintenance", new[] { "UILabel" } },
+		{ "UIDialogTransaction", new[] { "StateDialogTransaction", "Animation" } },
+		{ "StateLoginBonus.itemImageCharacter1", new[] { "UISprite" } },
+		{ "StateLoginBonus.itemImageCharacter2", new[] { "UISprite" } },
+		{ "StateLoginBonus.itemImageCharacter3", new[] { "UISprite" } },
+		{ "StateLoginBonus.itemImageCharacter4", new[] { "UISprite" } },
+		{ "StateLoginBonus.itemImageCharacter5", new[] { "UISprite" } },
+		{ "StateLoginBonus.itemImageType1", new[] { "UISprite" } },
+		{ "StateLoginBonus.itemImageType2", new[] { "UISprite" } },
+		{ "StateLoginBonus.itemImageType3", new[] { "UISprite" } },
+		{ "StateLoginBonus.itemImageType4", new[] { "UISprite" } },
+		{ "StateLoginBonus.itemImageType5", new[] { "UISprite" } },
+		{ "StateDialogMissionList.missionPrefab", new[] { "MissionListItem" } },
+		{ "StateDialogRankingList.rankingItemPrefab", new[] { "RankingListItem" } },
+		{ "StateQuestEnemy.enemy1", new[] { "UISprite" } },
+		{ "StateQuestEnemy.enemy2", new[] { "UISprite" } },
+		{ "StateQuestEnemy.enemy3", new[] { "UISprite" } },
 	};
 
 	public static Assembly Game
@@ -61,7 +80,7 @@ public static class Scene
 
 	public static Type GameType(string name)
 	{
-		return Game.GetType(name) ?? Game.GetType("Garveto." + name);
+		return Game.GetType(name) ?? Game.GetType("Garveto." + name) ?? typeof(GameObject).Assembly.GetType("UnityEngine." + name);
 	}
 
 	/// <summary>Builds the named scene; the game has one, "LM".</summary>
@@ -69,8 +88,9 @@ public static class Scene
 	{
 		EngineLoop.SceneBuilder = Build;
 		EngineLoop.Prefabs.Clear();
+		EngineLoop.Parts.Clear();
 		foreach (KeyValuePair<string, string[]> prefab in PrefabTable)
-			EngineLoop.Prefabs[prefab.Key] = prefab.Value.Select(GameType).Where(t => t != null).ToArray();
+			(prefab.Key.Contains(".") ? EngineLoop.Parts : EngineLoop.Prefabs)[prefab.Key] = prefab.Value.Select(GameType).ToArray();
 
 		EngineLoop.BeginSceneBuild();
 		new GameObject("Main Camera").AddComponent<Camera>();
@@ -88,7 +108,20 @@ public static class Scene
 			Wire(component, made);
 			EngineLoop.FillBlank(component);
 		}
+		// The fade's picture and label are inside the objects that the fade shows and hides, which
+		// are hidden when the scene starts.
+		Component fade = made.First(c => c.GetType().Name == "FadeManager");
+		var fadeObjects = (GameObject)Field(fade, "fadeObjects");
+		foreach (string part in new[] { "sprite", "earth", "loadingLabel" })
+			((Component)Field(fade, part)).transform.SetParent(fadeObjects.transform);
+		fadeObjects.SetActive(false);
+		((GameObject)Field(fade, "fadeBackground")).SetActive(false);
 		EngineLoop.EndSceneBuild();
+	}
+
+	static object Field(Component component, string name)
+	{
+		return component.GetType().GetField(name).GetValue(component);
 	}
 
 	// A serialized field whose type is one of the scene's own components points at it.

@@ -53,7 +53,6 @@ public class GameController : SingletonMonoBehaviour<GameController>
 			Destroy(gameObject);
 			return;
 		}
-		DontDestroyOnLoad(gameObject);
 
 		// The screens read the database from their first Start, so it is set up before any of them.
 		DB_PATH = Application.persistentDataPath + "/db/garveto.db";

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using UnityEngine;
+using Xunit;
 
 /// <summary>
 /// The game as README starts it, in-process: the game server stand-in on a free loopback port
@@ -31,7 +32,7 @@ public sealed class GameRun : IDisposable
 		Start();
 	}
 
-	static string ShippedData()
+	public static string ShippedData()
 	{
 		for (var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory); dir != null; dir = dir.Parent)
 		{
@@ -41,12 +42,13 @@ public sealed class GameRun : IDisposable
 		throw new DirectoryNotFoundException("stubs/GameServer/data");
 	}
 
-	/// <summary>Starts the game again on the same data folder, as a player reopening the app.</summary>
+	/// <summary>Starts the game (again, on the same data folder, as a player reopening the app)
+	/// and lets the title come up.</summary>
 	public void Start()
 	{
 		EngineLoop.Reset();
 		Scene.Build("LM");
-		EngineLoop.Frame();
+		EngineLoop.Run(1);
 	}
 
 	/// <summary>Runs the host's commands; returns what they printed (the screens asked for).</summary>
@@ -75,9 +77,12 @@ public sealed class GameRun : IDisposable
 		return Server.Requests.Where(r => r.EndPoint != null).Select(r => r.EndPoint).ToArray();
 	}
 
+	/// <summary>Stops the server; the game must have thrown nothing (Unity would have logged it).</summary>
 	public void Dispose()
 	{
 		Server.Stop();
+		var errors = EngineLoop.Errors.ToArray();
 		EngineLoop.Reset();
+		Assert.Empty(errors);
 	}
 }

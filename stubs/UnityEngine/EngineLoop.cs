@@ -36,6 +36,10 @@ namespace UnityEngine
 		/// their class: path -> component types (set by the host).</summary>
 		public static readonly Dictionary<string, Type[]> Prefabs = new Dictionary<string, Type[]>();
 
+		/// <summary>What the blank child object of a prefab's field carries besides its own type, when
+		/// the code reaches more on it: "Class.field" -> component types (set by the host).</summary>
+		public static readonly Dictionary<string, Type[]> Parts = new Dictionary<string, Type[]>();
+
 		/// <summary>Exceptions thrown by the game's messages and coroutines; Unity logs them and goes on.</summary>
 		public static readonly List<Exception> Errors = new List<Exception>();
 
@@ -73,6 +77,7 @@ namespace UnityEngine
 			deferred.Clear();
 			Errors.Clear();
 			Prefabs.Clear();
+			Parts.Clear();
 			pendingScene = null;
 			deferAwake = 0;
 			Time = 0;

@@ -101,16 +101,23 @@ namespace UnityEngine
 					else if (t == typeof(Transform))
 						f.SetValue(component, child.transform);
 					else
-					{
-						Component made = child.AddComponent(t);
-						f.SetValue(component, made);
-						if (!path.Contains(t)) Fill(made, path);
-					}
+						f.SetValue(component, Carry(child, t, path));
+					Type[] parts;
+					if (EngineLoop.Parts.TryGetValue(component.GetType().Name + "." + f.Name, out parts))
+						foreach (Type part in parts)
+							Carry(child, part, path);
 				}
 				else
 					f.SetValue(component, Blank(t, f.Name));
 			}
 			path.Remove(component.GetType());
+		}
+
+		static Component Carry(GameObject go, Type type, HashSet<Type> path)
+		{
+			Component made = go.AddComponent(type);
+			if (!path.Contains(type)) Fill(made, path);
+			return made;
 		}
 
 		static Type FindComponentType(string name)
