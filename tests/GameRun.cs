@@ -60,6 +60,14 @@ public sealed class GameRun : IDisposable
 		return output.ToString();
 	}
 
+	/// <summary>A returning player: the account of the data's transfer code moves in, the game
+	/// starts again and START lands on Home through home_start. Returns the screen.</summary>
+	public string ToHome()
+	{
+		return Do("send StateTitle.TransferPressEvent", "type StateTransfer.input LM7K2Q9XA4", "send StateTransfer.OkButtonEvent",
+			"wait 1", "send StateDialog.OkButtonEvent", "wait 1", "send StateTitle.StartPressEvent", "wait 8", "screen");
+	}
+
 	public string Screen()
 	{
 		return Do("screen");
