@@ -6,8 +6,8 @@ namespace Garveto
 {
     public class UnityIAPManager : MonoBehaviour, IStoreListener
     {
-        private static IStoreController m_StoreController;
-        private static IExtensionProvider m_StoreExtensionProvider;
+        private IStoreController m_StoreController;
+        private IExtensionProvider m_StoreExtensionProvider;
 
         private static string kProductIDConsumable = "consumable";
 
