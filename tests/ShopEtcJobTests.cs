@@ -136,4 +136,96 @@ public class ShopEtcJobTests
 			Assert.Contains("StateName.input: にゅうりょく", screen);
 		}
 	}
+
+	// Opens a screen's how-to-play page in the web view and closes it.
+	static void HowToPlay(GameRun game, string screen, string page)
+	{
+		Assert.Contains("StateDialogWebView.message: あそびかた", game.Do("send " + screen + ".HelpButtonEvent", "screen"));
+		Assert.Equal("https://" + page, WebPage());
+		Assert.DoesNotContain("StateDialogWebView", game.Do("send StateDialogWebView.OkButtonEvent", "screen"));
+	}
+
+	// J54: each screen's how-to-play page (the master battle's, QuestGod, is reached only after a
+	// quest: not here).
+	[Fact]
+	public void HowToPlayPages()
+	{
+		using (var game = new GameRun())
+		{
+			Home(game);
+			Assert.StartsWith("state: Ranking", game.Do("send StateHomeBar.EventButtonEvent", "wait 1", "send StateHomeBar.RankingDetailButtonEvent", "wait 3", "screen"));
+			HowToPlay(game, "StateRanking", "game-api.example/lm/webview/how_to_play/ranking.php");
+			game.Do("send StateHeader.HomeButtonEvent", "wait 5", "send StateLoginBonus.TouchEvent", "send StateLoginBonus.destroy", "wait 1");
+			Assert.StartsWith("state: ComboChallenge", game.Do("send StateHomeBar.EventButtonEvent", "wait 1", "send StateHomeBar.ComboChallengeButtonEvent", "wait 3", "screen"));
+			HowToPlay(game, "StateComboChallenge", "game.example/lm/webview/how_to_play/combo_challenge.php");
+
+			game.Do("send StateFooter.CharacterButtonEvent", "wait 3", "send StateDialogGet.OkButtonEvent", "send StateDialogGet.destroy");
+			Assert.StartsWith("state: CharacterDeck", game.Do("send StateCharacterMenu.CharacterDeckButtonEvent", "wait 3", "screen"));
+			HowToPlay(game, "StateCharacterDeck", "app.example/lm/webview/how_to_play/deck.php");
+			Assert.StartsWith("state: CharacterEnhance", game.Do("send StateCharacterDeck.BackButtonEvent", "wait 3", "send StateCharacterMenu.CharacterEnhanceButtonEvent", "wait 3", "screen"));
+			HowToPlay(game, "StateCharacterEnhance", "game-server.example/lm/webview/how_to_play/enhance.php");
+			Assert.StartsWith("state: CharacterEvolve", game.Do("send StateCharacterEnhance.BackButtonEvent", "wait 3", "send StateCharacterMenu.CharacterEvolveButtonEvent", "wait 3", "screen"));
+			HowToPlay(game, "StateCharacterEvolve", "main.example/lm/webview/how_to_play/evolve.php");
+
+			// The player's page opens its own how-to-play dialog.
+			game.Do("send StateHeader.NameButtonEvent", "wait 3", "send StateDialogGet.OkButtonEvent", "send StateDialogGet.destroy", "send StateUserInfo.HelpButtonEvent");
+			Assert.Equal("UIDialogHowToPlay(Clone)", Commands.Find("StateDialog").gameObject.name);
+			Assert.StartsWith("state: God", game.Do("send StateDialog.OkButtonEvent", "send StateDialog.destroy", "send StateUserInfo.GodButtonEvent", "wait 3", "screen"));
+			HowToPlay(game, "StateGod", "game-server.example/lm/webview/how_to_play/egg.php");
+		}
+	}
+
+	// J55: with the device's GPS off, Home and the map ask the player to turn it on; the map asks
+	// the server about the default position.
+	[Fact]
+	public void GpsOffPrompt()
+	{
+		using (var game = new GameRun(location: null))
+		{
+			string screen = game.ToHome();
+			Assert.StartsWith("state: Home", screen);
+			Assert.Contains("StateDialog.message: 端末のGPS設定をONにすると\\nおでかけできるせかいが広がるよ！", screen);
+			Assert.False(StateHomeBar.Instance.webViewObject.visibility);
+			game.Do("send StateDialog.OkButtonEvent", "send StateDialog.destroy", "send StateLoginBonus.TouchEvent", "send StateLoginBonus.destroy", "wait 1", "send StateDialogWebView.OkButtonEvent", "wait 1");
+			Assert.True(StateHomeBar.Instance.webViewObject.visibility);
+
+			screen = game.Do("send StateFooter.HomeButtonEvent", "wait 5", "screen");
+			Assert.StartsWith("state: Map", screen);
+			Assert.Contains("StateDialog.message: 端末のGPS設定をONにすると\\nおでかけできるせかいが広がるよ！", screen);
+			Assert.Equal("map_start", game.Calls().Last());
+			Assert.Equal("35.65831", game.Server.Requests.Last().Fields["latitude"]);
+		}
+	}
+
+	// J55: a server error code shows its dialog and returns to the title: the forced update opens
+	// the store first, code 9 brings the server's user map; a PHP error is an unexpected error.
+	[Fact]
+	public void ServerErrorsReturnToTheTitle()
+	{
+		using (var game = new GameRun())
+		{
+			Home(game);
+			Application.OpenedURL = null;
+			game.Reply("point_shop_save", "{\"error\":\"10\"}");
+			string screen = game.Do("send StateHeader.PointShopButtonEvent", "wait 3", "send StatePoint.BuyCrystalEvent1", "wait 1", "screen");
+			Assert.Contains("StateDialog.message: バージョンが更新されました\\nストアで更新してください", screen);
+			Assert.Equal(4800, UserMapModel.Instance.Get(true).point);
+			Assert.Null(Application.OpenedURL);
+			Assert.StartsWith("state: Title", game.Do("send StateDialog.OkButtonEvent", "wait 1", "screen"));
+			Assert.Equal("https://goo.gl/m13xX2", Application.OpenedURL);
+
+			string json = File.ReadAllText(Path.Combine(GameRun.ShippedData(), "home_start.json"));
+			game.Reply("home_start", "{\"error\":\"9\"," + json.Substring(json.IndexOf("\"user_map\"")).Replace("\"transfer_version\": 1", "\"transfer_version\": 5"));
+			screen = game.Do("send StateTitle.StartPressEvent", "wait 8", "screen");
+			Assert.Contains("StateDialog.message: 不正なデータが送られました\\n引き継ぎをした場合は\\n引き継いだ端末でアクセスしてください", screen);
+			Assert.Equal(5, UserMapModel.Instance.Get(true).transferVersion);
+			Assert.StartsWith("state: Title", game.Do("send StateDialog.OkButtonEvent", "wait 1", "screen"));
+
+			game.Reply("home_start", "<br />\n<b>Fatal error</b>");
+			screen = game.Do("send StateTitle.StartPressEvent", "wait 8", "screen");
+			Assert.Contains("StateDialog.message: 予期せぬエラーが発生しました\\nタイトルに戻ります", screen);
+			Assert.Equal("5", game.Server.Requests.Last().Fields["transfer_version"]);
+			Assert.StartsWith("state: Title", game.Do("send StateDialog.OkButtonEvent", "wait 1", "screen"));
+		}
+	}
 }
