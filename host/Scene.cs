@@ -68,6 +68,8 @@ public static class Scene
 		{ "StateLoginBonus.itemImageType5", new[] { "UISprite" } },
 		{ "StateDialogMissionList.missionPrefab", new[] { "MissionListItem" } },
 		{ "StateDialogRankingList.rankingItemPrefab", new[] { "RankingListItem" } },
+		{ "StateCharacterDeck.deck", new[] { "Animation" } },
+		{ "StateCharacterList.characterPrefab", new[] { "CharacterListItem" } },
 		{ "StateQuestEnemy.enemy1", new[] { "UISprite" } },
 		{ "StateQuestEnemy.enemy2", new[] { "UISprite" } },
 		{ "StateQuestEnemy.enemy3", new[] { "UISprite" } },

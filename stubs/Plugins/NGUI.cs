@@ -22,7 +22,14 @@ public class UIWidget : MonoBehaviour
 
 public class UIBasicSprite : UIWidget
 {
-	public float fillAmount = 1f;
+	[SerializeField] float mFillAmount = 1f;
+
+	// As NGUI's, the amount is kept between 0 and 1.
+	public float fillAmount
+	{
+		get { return mFillAmount; }
+		set { mFillAmount = value < 0f ? 0f : (value > 1f ? 1f : value); }
+	}
 }
 
 public class UISprite : UIBasicSprite

@@ -1,0 +1,280 @@
+using System;
+using System.IO;
+using System.Linq;
+using Garveto;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>The character jobs (gaps/jobs.md J32-J41) from the start, as a player drives them,
+/// then the rules they rest on.</summary>
+public class CharacterJobTests
+{
+	// The returning player on Home closes the login bonus and the news, then taps the footer's
+	// character button: character_start, then the character menu.
+	static string ToCharacterMenu(GameRun game)
+	{
+		game.ToHome();
+		return game.Do("send StateLoginBonus.TouchEvent", "send StateLoginBonus.destroy", "wait 2",
+			"send StateDialogWebView.OkButtonEvent", "wait 2", "send StateFooter.CharacterButtonEvent", "wait 3", "screen");
+	}
+
+	// The same, with the title reward of character_start's mission closed.
+	static void ToMenu(GameRun game)
+	{
+		ToCharacterMenu(game);
+		game.Do("send StateDialogGet.OkButtonEvent", "send StateDialogGet.destroy", "wait 1");
+	}
+
+	// Changes one stored reply of the server for this test (the data are input).
+	static void Edit(GameRun game, string endPoint, Action<JObject> edit)
+	{
+		var json = JObject.Parse(File.ReadAllText(Path.Combine(game.ServerData, endPoint + ".json")));
+		edit(json);
+		game.Reply(endPoint, json.ToString());
+	}
+
+	// A new stock of level 1 that is in no team and not locked.
+	static JObject Stock(int stockId, int characterId)
+	{
+		return JObject.FromObject(new { stock_id = stockId, character_id = characterId, level = 1, exp = 0, hp = 100, attack = 30,
+			time = 8, heal = 20, skill_id = 0, skill_level = 0, is_locked = false, is_subspecies = false });
+	}
+
+	static string Field(GameRun game, string endPoint, string field)
+	{
+		return game.Server.Requests.Last(r => r.EndPoint == endPoint).Fields[field];
+	}
+
+	// The tap on the n-th item of the character list (a press and release within the long-press time).
+	static string[] Tap(int item)
+	{
+		return new[] { "send CharacterListItem#" + item + ".OnPress", "send CharacterListItem#" + item + ".OnRelease", "wait 1" };
+	}
+
+	// J32: the footer's character button calls character_start; the menu opens with the title that
+	// the reply's mission_achievement earned.
+	[Fact]
+	public void CharacterMenuOpensWithTheEarnedTitle()
+	{
+		using (var game = new GameRun())
+		{
+			string screen = ToCharacterMenu(game);
+			Assert.StartsWith("state: CharacterMenu", screen);
+			Assert.Contains("StateHeader.topBarLabel: キャラクターのメニューだよ", screen);
+			Assert.Contains("StateDialogGet.message: なかまを5種あつめた\\nのしょうごうを手に入れた！", screen);
+			Assert.Contains("StateDialogGet.titleLabel: なかま集め名人", screen);
+			Assert.Equal("character_start", game.Calls().Last());
+			Assert.Equal(8, UserCharacterListModel.Instance.GetAll().Count);
+
+			screen = game.Do("send StateDialogGet.OkButtonEvent", "send StateDialogGet.destroy", "wait 1", "screen");
+			Assert.DoesNotContain("StateDialogGet", screen);
+			Assert.Equal(0, MasterMissionListModel.Instance.stockMasterMissionModel.missionId);
+		}
+	}
+
+	// J33: team 1's fourth member is replaced from the list; OK saves all five teams.
+	[Fact]
+	public void TeamIsEditedAndSaved()
+	{
+		using (var game = new GameRun())
+		{
+			ToMenu(game);
+			string screen = game.Do("send StateCharacterMenu.CharacterDeckButtonEvent", "wait 3", "screen");
+			Assert.StartsWith("state: CharacterDeck", screen);
+			Assert.Contains("StateCharacterDeck.deckLabel: チーム 1 / 5", screen);
+			Assert.Contains("StateCharacterDeck.costLabel: 13 / 34", screen);
+
+			game.Do("send StateCharacterDeck.Character4ButtonEvent", "wait 3");
+			screen = game.Do(Tap(5).Concat(new[] { "wait 2", "screen" }).ToArray());
+			Assert.StartsWith("state: CharacterDeck", screen);
+			Assert.Contains("StateCharacterDeck.costLabel: 15 / 34", screen);
+			Assert.Contains("StateCharacterDeck.yamiLabel: 76", screen);
+
+			screen = game.Do("send StateCharacterDeck.OkButtonEvent", "wait 3", "screen");
+			Assert.StartsWith("state: CharacterMenu", screen);
+			Assert.Equal("1", Field(game, "character_deck_save", "deck_id"));
+			Assert.Equal("1,2,3,5", Field(game, "character_deck_save", "deck1_stock_ids"));
+			Assert.Equal("1,5,6,0", Field(game, "character_deck_save", "deck2_stock_ids"));
+			Assert.Equal(5, UserDeckListModel.Instance.Get(1).stockId4);
+		}
+	}
+
+	// J34: stock 1 is fed stock 8; the result dialog shows the stats before and after and counts
+	// the level up to the server's level.
+	[Fact]
+	public void CharacterIsEnhanced()
+	{
+		using (var game = new GameRun())
+		{
+			ToMenu(game);
+			game.Do("send StateCharacterMenu.CharacterEnhanceButtonEvent", "wait 3", "send StateCharacterEnhance.OnPressEnhanceCharacter", "wait 3");
+			game.Do(Tap(1));
+			game.Do("wait 2", "send StateCharacterEnhance.OnPressMaterialCharacter1", "wait 3");
+			string screen = game.Do(Tap(8).Concat(new[] { "send StateCharacterList.OKButtonEvent", "wait 3", "screen" }).ToArray());
+			Assert.StartsWith("state: CharacterEnhance", screen);
+			Assert.Contains("StateCharacterEnhance.beforeLevelLabel: 12", screen);
+			Assert.Contains("StateCharacterEnhance.enhancePoint: 120", screen);
+
+			screen = game.Do("send StateCharacterEnhance.OkButtonEvent", "wait 5", "screen");
+			Assert.Contains("StateDialogCharacterEnhanceResult.beforeHpLabel: 186", screen);
+			Assert.Contains("StateDialogCharacterEnhanceResult.afterHpLabel: 192", screen);
+			Assert.Contains("StateDialogCharacterEnhanceResult.afterLevelLabel: 13", screen);
+			Assert.Equal("1", Field(game, "character_enhance_save", "enhance_stock_id"));
+			Assert.Equal("8", Field(game, "character_enhance_save", "enhance_material_stock_ids"));
+			Assert.Equal(13, UserCharacterListModel.Instance.Get(1).level);
+			Assert.Equal(0, UserCharacterListModel.Instance.Get(8).stockId);
+			Assert.Equal(4680, UserMapModel.Instance.Get(false).point);
+
+			screen = game.Do("send StateDialogCharacterEnhanceResult.OkButtonEvent", "send StateDialogCharacterEnhanceResult.destroy", "wait 1", "screen");
+			Assert.DoesNotContain("StateCharacterEnhance.beforeLevelLabel", screen);
+			Assert.Contains("StateCharacterEnhance.enhancePoint: 0", screen);
+		}
+	}
+
+	// J35: a character at its max level with its materials evolves for its miles.
+	[Fact]
+	public void CharacterEvolves()
+	{
+		using (var game = new GameRun())
+		{
+			Edit(game, "character_start", json => json["user_character"]["1"]["level"] = 20);
+			ToMenu(game);
+			game.Do("send StateCharacterMenu.CharacterEvolveButtonEvent", "wait 3", "send StateCharacterEvolve.CharacterButtonEvent", "wait 3");
+			string screen = game.Do(Tap(1).Concat(new[] { "wait 2", "screen" }).ToArray());
+			Assert.StartsWith("state: CharacterEvolve", screen);
+			Assert.Contains("StateCharacterEvolve.evolvePointLabel: 500", screen);
+
+			screen = game.Do("send StateCharacterEvolve.OkButtonEvent", "wait 2", "screen");
+			Assert.Equal("18_big", StateDialogCharacterEvolveResult.Instance.afterCharacterImage.spriteName);
+			Assert.Equal("1", Field(game, "character_evolve_save", "evolve_stock_id"));
+			Assert.Equal(18, UserCharacterListModel.Instance.Get(1).characterId);
+			Assert.Equal(4300, UserMapModel.Instance.Get(false).point);
+
+			screen = game.Do("send StateDialogCharacterEvolveResult.OkButtonEvent", "send StateDialogCharacterEvolveResult.destroy", "wait 1", "screen");
+			Assert.Contains("StateCharacterEvolve.evolvePointLabel: 0", screen);
+		}
+	}
+
+	// J36: stock 8 is picked in the list and sold for its miles.
+	[Fact]
+	public void CharacterIsSoldForMiles()
+	{
+		using (var game = new GameRun())
+		{
+			ToMenu(game);
+			game.Do("send StateCharacterMenu.CharacterSellButtonEvent", "wait 3", "send StateCharacterSell.OnPressCharacter1", "wait 3");
+			string screen = game.Do(Tap(8).Concat(new[] { "send StateCharacterList.OKButtonEvent", "wait 3", "screen" }).ToArray());
+			Assert.StartsWith("state: CharacterSell", screen);
+			Assert.Contains("StateCharacterSell.sellPointLabel: 50", screen);
+
+			screen = game.Do("send StateCharacterSell.OkButtonEvent", "wait 2", "screen");
+			Assert.Contains("StateDialogGet.message: なかまとおわかれして\\nマイルを手に入れた", screen);
+			Assert.Contains("StateDialogGet.amountLabel: × 50", screen);
+			Assert.Equal("8", Field(game, "character_sell_save", "sell_stock_ids"));
+			Assert.Equal(0, UserCharacterListModel.Instance.Get(8).stockId);
+			Assert.Equal(4850, UserMapModel.Instance.Get(false).point);
+		}
+	}
+
+	// J37: one crystal expands the capacity by five.
+	[Fact]
+	public void CapacityIsExpandedWithACrystal()
+	{
+		using (var game = new GameRun())
+		{
+			ToMenu(game);
+			string screen = game.Do("send StateCharacterMenu.CharacterExpandButtonEvent", "wait 1", "screen");
+			Assert.Contains("StateDialogTransaction.messageLabel: クリスタルを１つ使って\\nなかまの家を拡張する？\\n\\n50 → 55", screen);
+			Assert.Contains("StateDialogTransaction.beforeAmountLabel: 15", screen);
+			Assert.Contains("StateDialogTransaction.afterAmountLabel: 14", screen);
+
+			screen = game.Do("send StateDialogTransaction.OkButtonEvent", "send StateDialogTransaction.destroy", "wait 2", "screen");
+			Assert.Contains("StateDialog.message: なかまの家を拡張したよ\\n\\n50 → 55", screen);
+			Assert.Equal("character_capacity_save", game.Calls().Last());
+			Assert.Equal(55, UserMapModel.Instance.Get(false).characterCapacity);
+			Assert.Equal(11, UserMapModel.Instance.Get(false).crystalFree);
+		}
+	}
+
+	// J39: a long press on a list item opens its info; the lock button unlocks it on the server.
+	[Fact]
+	public void CharacterInfoOpensAndUnlocks()
+	{
+		using (var game = new GameRun())
+		{
+			ToMenu(game);
+			game.Do("send StateCharacterMenu.CharacterDeckButtonEvent", "wait 3", "send StateCharacterDeck.Character1ButtonEvent", "wait 3");
+			string screen = game.Do("send CharacterListItem#1.OnPress", "wait 2", "screen");
+			Assert.Contains("StateCharacterInfo.nameLabel: ヒノコ", screen);
+			Assert.Contains("StateCharacterInfo.levelLabel: 12", screen);
+			Assert.Contains("StateCharacterInfo.levelMaxLabel:   /  20", screen);
+			Assert.Contains("StateCharacterInfo.skillLevelLabel: Lv. 1 / 5", screen);
+			Assert.True(UserCharacterListModel.Instance.Get(1).isLocked);
+
+			game.Do("send StateCharacterInfo.LockPressEvent", "wait 1");
+			Assert.Equal("1", Field(game, "lock_save", "stock_id"));
+			Assert.Equal("False", Field(game, "lock_save", "is_locked"));
+			Assert.False(UserCharacterListModel.Instance.Get(1).isLocked);
+
+			// Closing the info leaves the player on the list, the press not taken as a pick.
+			screen = game.Do("send CharacterListItem#1.OnRelease", "send StateCharacterInfo.PressEvent", "wait 1", "screen");
+			Assert.StartsWith("state: CharacterList", screen);
+			Assert.DoesNotContain("StateCharacterInfo", screen);
+		}
+	}
+
+	// J40: the library shows six characters a page, names hidden for those never recruited, and
+	// the detail counts toward the heart.
+	[Fact]
+	public void LibraryIsBrowsed()
+	{
+		using (var game = new GameRun())
+		{
+			ToMenu(game);
+			string screen = game.Do("send StateCharacterMenu.CharacterLibraryButtonEvent", "wait 3", "screen");
+			Assert.Contains("StateLibrary.pageLabel: 1 / 2", screen);
+			Assert.Contains("StateLibrary.number3: No.20", screen);
+			Assert.Contains("StateLibrary.nameLabel3: ミズタマ", screen);
+
+			screen = game.Do("send StateLibrary.List3ButtonEvent", "wait 1", "send StateLibraryDetail.StartAnimationEndEvent", "wait 1", "screen");
+			Assert.Contains("StateLibraryDetail.countLabel: なかまにした数 9", screen);
+			Assert.Contains("StateLibraryDetail.remainLabel: 心GETまであと 1", screen);
+
+			// The page turns: the clip redraws the grid midway.
+			screen = game.Do("send StateLibraryDetail.OkButtonEvent", "send StateLibraryDetail.destroy", "wait 1",
+				"send StateLibrary.RightButtonEvent", "send StateLibrary.SetCharacters", "send StateLibrary.LibrarySelectRightEndEvent",
+				"send StateLibrary.MoveEndEvent", "screen");
+			Assert.Contains("StateLibrary.pageLabel: 2 / 2", screen);
+			Assert.Contains("StateLibrary.nameLabel1: ヒカリン", screen);
+			Assert.Contains("StateLibrary.number2: No.35", screen);
+			Assert.Contains("StateLibrary.nameLabel2: ？？？", screen);
+
+			// One never recruited opens no detail.
+			screen = game.Do("send StateLibrary.List2ButtonEvent", "wait 1", "screen");
+			Assert.DoesNotContain("StateLibraryDetail", screen);
+			Assert.Equal(new[] { "character_start", "character_start" }, game.Calls().Skip(3).ToArray());
+		}
+	}
+
+	// J41: a character recruited as often as its rarity asks gives its heart title.
+	[Fact]
+	public void LibraryHeartIsClaimed()
+	{
+		using (var game = new GameRun())
+		{
+			ToMenu(game);
+			string screen = game.Do("send StateCharacterMenu.CharacterLibraryButtonEvent", "wait 3",
+				"send StateLibrary.List4ButtonEvent", "wait 1", "send StateLibraryDetail.StartAnimationEndEvent", "wait 1", "screen");
+			Assert.Contains("StateLibraryDetail.countLabel: なかまにした数 10", screen);
+			Assert.Contains("StateLibraryDetail.remainLabel: 心GETまであと 0", screen);
+
+			screen = game.Do("send StateLibraryDetail.GetButtonEvent", "wait 1", "send StateLibraryDetail.destroy", "wait 1", "screen");
+			Assert.Contains("StateDialogGet.message: クサボウとこころがかよった\\nを手に入れた！", screen);
+			Assert.Contains("StateDialogGet.titleLabel: クサボウのこころ", screen);
+			Assert.Equal("23", Field(game, "library_save", "character_id"));
+			Assert.True(UserCharacterHistoryListModel.Instance.Get(23).isGotHeart);
+			Assert.Equal(1023, UserTitleListModel.Instance.Get(1023).titleId);
+		}
+	}
+}
