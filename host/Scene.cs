@@ -71,6 +71,8 @@ public static class Scene
 		{ "StateDialogRankingRewardRankingList.rankingRewardPrefab", new[] { "RankingRewardRankingListItem" } },
 		{ "StateDialogRankingRewardPointList.rankingRewardPrefab", new[] { "RankingRewardPointListItem" } },
 		{ "StateDialogComboChallengeRewardList.comboChallengeRewardPrefab", new[] { "ComboChallengeRewardListItem" } },
+		{ "StateCharacterDeck.deck", new[] { "Animation" } },
+		{ "StateCharacterList.characterPrefab", new[] { "CharacterListItem" } },
 		{ "StateQuestEnemy.enemy1", new[] { "UISprite" } },
 		{ "StateQuestEnemy.enemy2", new[] { "UISprite" } },
 		{ "StateQuestEnemy.enemy3", new[] { "UISprite" } },
