@@ -68,6 +68,7 @@ public static class Scene
 		{ "StateLoginBonus.itemImageType5", new[] { "UISprite" } },
 		{ "StateDialogMissionList.missionPrefab", new[] { "MissionListItem" } },
 		{ "StateDialogRankingList.rankingItemPrefab", new[] { "RankingListItem" } },
+		{ "StateDialogTitleList.titlePrefab", new[] { "TitleListItem" } },
 		{ "StateQuestEnemy.enemy1", new[] { "UISprite" } },
 		{ "StateQuestEnemy.enemy2", new[] { "UISprite" } },
 		{ "StateQuestEnemy.enemy3", new[] { "UISprite" } },
