@@ -1,8 +1,9 @@
 // Stand-in for the Prime31 Twitter and Facebook plug-ins: signing in and posting succeed at once and
 // are reported through the plug-ins' events (Twitter: loginSucceededEvent, then requestDidFinishEvent
 // after a post; Facebook: preLoginSucceededEvent, then postImage's completion handler with no error).
-// Nothing is sent anywhere; the failure events are never raised. Also the namespaces P31RestKit and
-// Gem, which the game only names in using directives.
+// Nothing is sent anywhere; the failure events are never raised. A new start of the app
+// (EngineLoop.Reset) clears the events' handlers, as a new process would. Also the namespaces
+// P31RestKit and Gem, which the game only names in using directives.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -19,6 +20,18 @@ namespace Prime31
 		public static event Action<string> loginFailedEvent;
 		public static event Action<object> requestDidFinishEvent;
 		public static event Action<string> requestDidFailEvent;
+
+		// A new start of the app (EngineLoop.Reset) has no handlers, as a new process has none.
+		static TwitterManager()
+		{
+			EngineLoop.Restarting += delegate
+			{
+				loginSucceededEvent = null;
+				loginFailedEvent = null;
+				requestDidFinishEvent = null;
+				requestDidFailEvent = null;
+			};
+		}
 
 		internal static void LoginSucceeded(string username)
 		{
@@ -55,6 +68,15 @@ namespace Prime31
 	{
 		public static event Action preLoginSucceededEvent;
 		public static event Action<P31Error> loginFailedEvent;
+
+		static FacebookManager()
+		{
+			EngineLoop.Restarting += delegate
+			{
+				preLoginSucceededEvent = null;
+				loginFailedEvent = null;
+			};
+		}
 
 		internal static void PreLoginSucceeded()
 		{

@@ -40,6 +40,10 @@ namespace UnityEngine
 		/// the code reaches more on it: "Class.field" -> component types (set by the host).</summary>
 		public static readonly Dictionary<string, Type[]> Parts = new Dictionary<string, Type[]>();
 
+		/// <summary>Raised by Reset, the app starting anew: plug-in stand-ins drop what a new process
+		/// would not have (the handlers added to their static events).</summary>
+		public static event Action Restarting;
+
 		/// <summary>Exceptions thrown by the game's messages and coroutines; Unity logs them and goes on.</summary>
 		public static readonly List<Exception> Errors = new List<Exception>();
 
@@ -67,6 +71,7 @@ namespace UnityEngine
 		/// <summary>Empties the scene and the engine's state (time, input, loaded resources).</summary>
 		public static void Reset()
 		{
+			if (Restarting != null) Restarting();
 			foreach (GameObject go in sceneObjects.ToList())
 				DestroyNow(go, false);
 			sceneObjects.Clear();
