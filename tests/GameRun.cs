@@ -47,6 +47,8 @@ public sealed class GameRun : IDisposable
 	public void Start()
 	{
 		EngineLoop.Reset();
+		// A new process starts with the game's static state new: the guide's queue is empty.
+		StateGuide.GuideQueue.Clear();
 		Scene.Build("LM");
 		EngineLoop.Run(1);
 	}
