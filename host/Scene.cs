@@ -73,6 +73,7 @@ public static class Scene
 		{ "StateDialogComboChallengeRewardList.comboChallengeRewardPrefab", new[] { "ComboChallengeRewardListItem" } },
 		{ "StateCharacterDeck.deck", new[] { "Animation" } },
 		{ "StateCharacterList.characterPrefab", new[] { "CharacterListItem" } },
+		{ "StateDialogTitleList.titlePrefab", new[] { "TitleListItem" } },
 		{ "StateQuestEnemy.enemy1", new[] { "UISprite" } },
 		{ "StateQuestEnemy.enemy2", new[] { "UISprite" } },
 		{ "StateQuestEnemy.enemy3", new[] { "UISprite" } },
