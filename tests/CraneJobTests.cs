@@ -14,20 +14,10 @@ public class CraneJobTests
 	// reads the two hints of the first visit. Returns the crane screen.
 	static string ToCrane(GameRun game)
 	{
-		NewAppStatics();
 		game.ToHome();
 		return game.Do("send StateLoginBonus.TouchEvent", "send StateLoginBonus.destroy", "wait 1",
 			"send StateDialogWebView.OkButtonEvent", "wait 1", "send StateFooter.SearchEvent", "wait 3",
 			"send StateGuide.TapEvent", "send StateGuide.TapEvent", "wait 1", "screen");
-	}
-
-	// The game's static hint queue and Prime31's static events outlive an app in this one test
-	// process (and an earlier test's objects): an app on a device starts with both empty.
-	static void NewAppStatics()
-	{
-		StateGuide.GuideQueue.Clear();
-		foreach (FieldInfo f in typeof(Prime31.TwitterManager).GetFields(BindingFlags.Static | BindingFlags.NonPublic))
-			f.SetValue(null, null);
 	}
 
 	// Changes one value of a stored reply (the data are input).
@@ -172,7 +162,6 @@ public class CraneJobTests
 			Assert.DoesNotContain("StateDialogSkillChange", screen);
 			Assert.Contains("StateSearchResult.nameLabel: ミズタマ", screen);
 		}
-		NewAppStatics();
 	}
 
 	// Costs: miles and crystals are counted against cost x plays. The crystal crane counts paid
