@@ -121,6 +121,11 @@ namespace Garveto
 					user_map_dict["transfer_code"],
 					int.Parse(user_map_dict["transfer_version"].ToString()));
 			}
+			// The header keeps the row it read last (its stamina is what the quest screens check), so
+			// a new row refreshes it.
+			if (SingletonMonoBehaviour<StateHeader>.Instance != null) {
+				SingletonMonoBehaviour<StateHeader>.Instance.UpdateByUserMap();
+			}
 		}
 
 		/// <summary>
