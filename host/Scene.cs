@@ -53,7 +53,7 @@ public static class Scene
 		{ "UITransferTitle", new[] { "StateTransfer" } },
 		{ "UIDialogQuestGodWin", new[] { "StateDialogQuestGodResult" } },
 		{ "UIDialogQuestGodLose", new[] { "StateDialogQuestGodResult" } },
-		{ "UIQuestConfirmSubspecies", new[] { "StateQuestConfirm" } },
+		{ "UIQuestConfirmSubspecies", new[] { "StateQuestConfirmDeck" } },
 		{ "UIMaintenance", new[] { "UILabel" } },
 		{ "UIDialogTransaction", new[] { "StateDialogTransaction", "Animation" } },
 		{ "StateLoginBonus.itemImageCharacter1", new[] { "UISprite" } },
@@ -71,6 +71,7 @@ public static class Scene
 		{ "StateQuestEnemy.enemy1", new[] { "UISprite" } },
 		{ "StateQuestEnemy.enemy2", new[] { "UISprite" } },
 		{ "StateQuestEnemy.enemy3", new[] { "UISprite" } },
+		{ "StateQuestConfirmDeck.deck", new[] { "Animation" } },
 	};
 
 	public static Assembly Game
