@@ -38,7 +38,8 @@ public static class Scene
 
 	// Prefabs whose scripts are not named by their path: the scripts the code reaches right after
 	// loading them. "Class.field": what the blank object of that field carries, where the code
-	// reaches components on it (GetComponent, or a clone of it).
+	// reaches components on it (GetComponent, or a clone of it); "Class.field" -> { "otherField" }: that
+	// field's component sits on the object of another field (a GameObject the code shows and hides).
 	static readonly Dictionary<string, string[]> PrefabTable = new Dictionary<string, string[]> {
 		{ "UIQuest", new[] { "StateQuest", "StateQuestNumber", "StateQuestEnemy", "StateQuestSkill", "StateQuestCombo",
 			"StateQuestHP", "StateQuestAttack", "StateQuestScore", "StateQuestBoard", "StateQuestCamera", "StateQuestMap",
@@ -72,6 +73,11 @@ public static class Scene
 		{ "StateQuestEnemy.enemy2", new[] { "UISprite" } },
 		{ "StateQuestEnemy.enemy3", new[] { "UISprite" } },
 		{ "StateQuestConfirmDeck.deck", new[] { "Animation" } },
+		{ "StateHomeBar.travelChild1", new[] { "travelChildObject1" } },
+		{ "StateHomeBar.travelChild2", new[] { "travelChildObject2" } },
+		{ "StateHomeBar.travelChild3", new[] { "travelChildObject3" } },
+		{ "StateHomeBar.travelChild4", new[] { "travelChildObject4" } },
+		{ "StateHomeBar.travelChild5", new[] { "travelChildObject5" } },
 	};
 
 	public static Assembly Game
@@ -90,8 +96,12 @@ public static class Scene
 		EngineLoop.SceneBuilder = Build;
 		EngineLoop.Prefabs.Clear();
 		EngineLoop.Parts.Clear();
+		EngineLoop.PartsOn.Clear();
 		foreach (KeyValuePair<string, string[]> prefab in PrefabTable)
-			(prefab.Key.Contains(".") ? EngineLoop.Parts : EngineLoop.Prefabs)[prefab.Key] = prefab.Value.Select(GameType).ToArray();
+			if (prefab.Key.Contains(".") && GameType(prefab.Value[0]) == null)
+				EngineLoop.PartsOn[prefab.Key] = prefab.Value[0];
+			else
+				(prefab.Key.Contains(".") ? EngineLoop.Parts : EngineLoop.Prefabs)[prefab.Key] = prefab.Value.Select(GameType).ToArray();
 
 		EngineLoop.BeginSceneBuild();
 		new GameObject("Main Camera").AddComponent<Camera>();

@@ -40,6 +40,10 @@ namespace UnityEngine
 		/// the code reaches more on it: "Class.field" -> component types (set by the host).</summary>
 		public static readonly Dictionary<string, Type[]> Parts = new Dictionary<string, Type[]>();
 
+		/// <summary>A prefab's component field whose component sits on the object of another of its
+		/// fields: "Class.field" -> that GameObject field's name (set by the host).</summary>
+		public static readonly Dictionary<string, string> PartsOn = new Dictionary<string, string>();
+
 		/// <summary>Exceptions thrown by the game's messages and coroutines; Unity logs them and goes on.</summary>
 		public static readonly List<Exception> Errors = new List<Exception>();
 
@@ -78,6 +82,7 @@ namespace UnityEngine
 			Errors.Clear();
 			Prefabs.Clear();
 			Parts.Clear();
+			PartsOn.Clear();
 			pendingScene = null;
 			deferAwake = 0;
 			Time = 0;

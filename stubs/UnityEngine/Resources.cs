@@ -78,7 +78,8 @@ namespace UnityEngine
 			return root;
 		}
 
-		// Every serialized UnityEngine.Object field that is still empty gets a blank child object of its type.
+		// Every serialized UnityEngine.Object field that is still empty gets a blank child object of its type
+		// (or, by the host's EngineLoop.PartsOn, its component on the object of another field).
 		internal static void Fill(Component component)
 		{
 			Fill(component, new HashSet<Type>());
@@ -92,7 +93,13 @@ namespace UnityEngine
 				Type t = f.FieldType;
 				if (!typeof(Object).IsAssignableFrom(t) || t.IsAbstract || f.GetValue(component) as Object != null)
 					continue;
-				if (t == typeof(GameObject) || typeof(Component).IsAssignableFrom(t))
+				string on;
+				if (typeof(Component).IsAssignableFrom(t) && EngineLoop.PartsOn.TryGetValue(component.GetType().Name + "." + f.Name, out on))
+				{
+					var host = (GameObject)EngineLoop.SerializedFields(component.GetType()).First(x => x.Name == on).GetValue(component);
+					f.SetValue(component, host.GetComponent(t) ?? Carry(host, t, path));
+				}
+				else if (t == typeof(GameObject) || typeof(Component).IsAssignableFrom(t))
 				{
 					var child = new GameObject(f.Name, component.gameObject.isAsset);
 					child.transform.SetParent(component.transform);
