@@ -37,7 +37,7 @@ namespace Garveto
 				string drop_sql = "drop table if exists master_travel";
 				sqliteDb.ExecuteQuery (drop_sql);
 			}
-			string create_sql = "create table if not exists master_travel(travel_id int, location_name text, latitude real, longitude real, open_at int, close_at int, primary key(travel_id))";
+			string create_sql = "create table if not exists master_travel(travel_id int, location_name text, latitude real, longitude real, open_at int, close_at int, quest_ids text, primary key(travel_id))";
 			sqliteDb.ExecuteQuery (create_sql);
 		}
 
@@ -55,11 +55,12 @@ namespace Garveto
 						double.Parse (dict ["latitude"].ToString ()),
 						double.Parse (dict ["longitude"].ToString ()),
 						long.Parse (dict ["open_at"].ToString ()),
-						long.Parse (dict ["close_at"].ToString ())
+						long.Parse (dict ["close_at"].ToString ()),
+						dict.ContainsKey ("quest_ids") ? System.Convert.ToString (dict ["quest_ids"]) : string.Empty
 					});
 				}
 			}
-			MultiInsert ("insert or replace into master_travel (travel_id, location_name, latitude, longitude, open_at, close_at) ", "?, ?, ?, ?, ?, ?", rows);
+			MultiInsert ("insert or replace into master_travel (travel_id, location_name, latitude, longitude, open_at, close_at, quest_ids) ", "?, ?, ?, ?, ?, ?, ?", rows);
 		}
 
 		/// <summary>
@@ -88,6 +89,11 @@ namespace Garveto
 			public float longitude;
 			public long openAt;
 			public long closeAt;
+			/// <summary>
+			/// The travel's quests, in the order TravelParent shows them (master_travel quest_ids,
+			/// e.g. "10,12"; a travel without it has none).
+			/// </summary>
+			public List<int> questIds;
 		}
 
 		/// <summary>
@@ -112,6 +118,12 @@ namespace Garveto
 				master_travel.longitude = float.Parse (row ["longitude"].ToString ());
 				master_travel.openAt = long.Parse (row ["open_at"].ToString ());
 				master_travel.closeAt = long.Parse (row ["close_at"].ToString ());
+				master_travel.questIds = new List<int> ();
+				foreach (string quest_id in row ["quest_ids"].ToString ().Split (',')) {
+					if (quest_id != string.Empty) {
+						master_travel.questIds.Add (int.Parse (quest_id));
+					}
+				}
 				if (master_travel.openAt <= now && now <= master_travel.closeAt) {
 					master_travel_list.Add (master_travel.travelId, master_travel);
 				}
