@@ -269,9 +269,9 @@ public class MapJobTests
 		}
 	}
 
-	// The quest condition: in the rain a sunny-day character (quest 2) is not on the map; a
-	// rain-only one (quest 3) is, but when the weather turns sunny (the stamina refill's reply
-	// says so) its start is refused.
+	// The quest condition: a character out of its schedule (quest 4) or, in the rain, a sunny-day
+	// one (quest 2) is not on the map; a rain-only one (quest 3) is, but when the weather turns
+	// sunny (the stamina refill's reply says so) its start is refused.
 	[Fact]
 	public void QuestConditionHidesACharacterAndRefusesItsStart()
 	{
@@ -281,12 +281,13 @@ public class MapJobTests
 			{
 				d["master_quest"]["2"]["weather_rainy"] = 0;
 				d["master_quest"]["3"]["weather_sunny"] = 0;
+				d["master_quest"]["4"]["close_at"] = 1600000000;
 			});
 			Edit(game, "map_start", d => d["weather_id"] = "3");
 			Edit(game, "stamina_save", d => d["weather_id"] = "1");
 			LowStamina(game, 12);
 			ToMap(game);
-			Assert.Equal(new[] { 1, 3, 4, 5 }, Characters().Select(c => c.locationId));
+			Assert.Equal(new[] { 1, 3, 5 }, Characters().Select(c => c.locationId));
 
 			Tap(game, 3);
 			game.Do("send StateQuestConfirm.OkButtonEvent", "send StateDialogYesNo.OkButtonEvent", "send StateDialogYesNo.destroy", "wait 1",
@@ -379,7 +380,7 @@ public class MapJobTests
 	{
 		using (var game = new GameRun())
 		{
-			long closeAt = Now() + 6;
+			long closeAt = Now() + 8;
 			Edit(game, "master_data", d =>
 			{
 				d["master_travel"]["1"]["open_at"] = 4102358000L;
