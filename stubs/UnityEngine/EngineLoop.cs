@@ -44,6 +44,10 @@ namespace UnityEngine
 		/// would not have (the handlers added to their static events).</summary>
 		public static event Action Restarting;
 
+		/// <summary>A prefab's component field whose component sits on the object of another of its
+		/// fields: "Class.field" -> that GameObject field's name (set by the host).</summary>
+		public static readonly Dictionary<string, string> PartsOn = new Dictionary<string, string>();
+
 		/// <summary>Exceptions thrown by the game's messages and coroutines; Unity logs them and goes on.</summary>
 		public static readonly List<Exception> Errors = new List<Exception>();
 
@@ -83,6 +87,7 @@ namespace UnityEngine
 			Errors.Clear();
 			Prefabs.Clear();
 			Parts.Clear();
+			PartsOn.Clear();
 			pendingScene = null;
 			deferAwake = 0;
 			Time = 0;
