@@ -1,6 +1,7 @@
 // Stand-in for the engine's assets and built-in components that the game uses. They keep the
-// values they are given and draw, play or collide with nothing. Animation records the clips it is
-// asked to play and fires no animation events (the host delivers those, see DESIGN.md).
+// values they are given and draw, play or collide with nothing (a ray meets only the collider the
+// host puts under the finger). Animation records the clips it is asked to play and fires no
+// animation events (the host delivers those, see DESIGN.md).
 using System;
 using System.Collections.Generic;
 
@@ -131,11 +132,15 @@ namespace UnityEngine
 
 	public static class Physics
 	{
-		// Nothing has a collider here, so a ray hits nothing.
+		/// <summary>The collider under the host's touch: nothing is drawn here, so the host says what a
+		/// ray from the finger meets; with none, a ray hits nothing.</summary>
+		public static Collider UnderTouch;
+
 		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance)
 		{
-			hitInfo = new RaycastHit();
-			return false;
+			bool hit = UnderTouch != null && UnderTouch.gameObject.activeInHierarchy;
+			hitInfo = new RaycastHit { collider = hit ? UnderTouch : null };
+			return hit;
 		}
 	}
 

@@ -37,7 +37,8 @@ namespace UnityEngine
 		public static readonly Dictionary<string, Type[]> Prefabs = new Dictionary<string, Type[]>();
 
 		/// <summary>What the blank child object of a prefab's field carries besides its own type, when
-		/// the code reaches more on it: "Class.field" -> component types (set by the host).</summary>
+		/// the code reaches more on it: "Class.field" -> component types (set by the host); none: the
+		/// prefab leaves that field empty.</summary>
 		public static readonly Dictionary<string, Type[]> Parts = new Dictionary<string, Type[]>();
 
 		/// <summary>Exceptions thrown by the game's messages and coroutines; Unity logs them and goes on.</summary>
@@ -84,6 +85,7 @@ namespace UnityEngine
 			FrameCount = 0;
 			Resources.Clear();
 			Input.Reset();
+			Physics.UnderTouch = null;
 			PlayerPrefs.Reload();
 			Random.InitState(0);
 		}

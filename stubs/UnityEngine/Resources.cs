@@ -1,7 +1,8 @@
 // Stand-in for Unity's Resources: no prefab assets exist here, so Load builds one. A path names a
 // GameObject carrying the game's MonoBehaviour of that name ("UI<Name>" carries State<Name>,
 // otherwise the class named by the last segment, or the host's table EngineLoop.Prefabs), with
-// every serialized field of a UnityEngine.Object type filled by a blank child object of that type.
+// every serialized field of a UnityEngine.Object type filled by a blank child object of that type
+// (but those that the host's table EngineLoop.Parts says the prefab leaves empty).
 // Music paths give blank AudioClips, "...Material" paths blank Materials, a path with no class an
 // empty GameObject. A loaded asset is kept, so loading the same path twice gives the same asset.
 using System;
@@ -92,6 +93,10 @@ namespace UnityEngine
 				Type t = f.FieldType;
 				if (!typeof(Object).IsAssignableFrom(t) || t.IsAbstract || f.GetValue(component) as Object != null)
 					continue;
+				Type[] parts;
+				bool listed = EngineLoop.Parts.TryGetValue(component.GetType().Name + "." + f.Name, out parts);
+				if (listed && parts.Length == 0)
+					continue;
 				if (t == typeof(GameObject) || typeof(Component).IsAssignableFrom(t))
 				{
 					var child = new GameObject(f.Name, component.gameObject.isAsset);
@@ -102,8 +107,7 @@ namespace UnityEngine
 						f.SetValue(component, child.transform);
 					else
 						f.SetValue(component, Carry(child, t, path));
-					Type[] parts;
-					if (EngineLoop.Parts.TryGetValue(component.GetType().Name + "." + f.Name, out parts))
+					if (listed)
 						foreach (Type part in parts)
 							Carry(child, part, path);
 				}
