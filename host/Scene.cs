@@ -38,11 +38,16 @@ public static class Scene
 
 	// Prefabs whose scripts are not named by their path: the scripts the code reaches right after
 	// loading them. "Class.field": what the blank object of that field carries, where the code
-	// reaches components on it (GetComponent, or a clone of it).
+	// reaches components on it (GetComponent, or a clone of it); none: the prefab leaves the field
+	// empty (a reference the code sets while it runs).
 	static readonly Dictionary<string, string[]> PrefabTable = new Dictionary<string, string[]> {
-		{ "UIQuest", new[] { "StateQuest", "StateQuestNumber", "StateQuestEnemy", "StateQuestSkill", "StateQuestCombo",
-			"StateQuestHP", "StateQuestAttack", "StateQuestScore", "StateQuestBoard", "StateQuestCamera", "StateQuestMap",
+		{ "UIQuest", new[] { "StateQuest", "StateQuestNumber", "StateQuestSkill", "StateQuestCombo",
+			"StateQuestHP", "StateQuestAttack", "StateQuestScore", "StateQuestBoard",
 			"StateQuestCharacter", "StateQuestTutorial" } },
+		// The 3-D part under the scene's uiRoot3D, seen by GameController.QuestCamera: the numbers and
+		// particles are put under StateQuestCamera's object, the enemies are hit by rays from the quest
+		// camera, the street view is drawn on StateQuestMap's meshes.
+		{ "UIQuest3D", new[] { "StateQuestCamera", "StateQuestEnemy", "StateQuestMap" } },
 		{ "UIHome", new[] { "StateHome", "StateHomeBar" } },
 		{ "UIUserInfo", new[] { "StateUserInfo", "StateUserInfoSNS" } },
 		{ "UIDialogYesNo", new[] { "StateDialogYesNo", "Animation" } },
@@ -71,6 +76,19 @@ public static class Scene
 		{ "StateQuestEnemy.enemy1", new[] { "UISprite" } },
 		{ "StateQuestEnemy.enemy2", new[] { "UISprite" } },
 		{ "StateQuestEnemy.enemy3", new[] { "UISprite" } },
+		{ "StateQuest.Dialog", new string[0] },
+		{ "StateQuestNumber.StockNumber", new string[0] },
+		{ "StateQuestNumber.FirstNumber", new string[0] },
+		{ "StateQuestEnemy.enemySprite1", new[] { "Collider" } },
+		{ "StateQuestEnemy.enemySprite2", new[] { "Collider" } },
+		{ "StateQuestEnemy.enemySprite3", new[] { "Collider" } },
+		{ "Number/Number", new[] { "Number", "Collider" } },
+		{ "Number/DamageLabel1", new[] { "DamageLabelScript" } },
+		{ "Number/DamageLabel2", new[] { "DamageLabelScript" } },
+		{ "Number/DamageLabel3", new[] { "DamageLabelScript" } },
+		{ "Number/DamageLabel4", new[] { "DamageLabelScript" } },
+		{ "Number/DamageLabel5", new[] { "DamageLabelScript" } },
+		{ "Number/DamageLabel6", new[] { "DamageLabelScript" } },
 	};
 
 	public static Assembly Game
