@@ -47,6 +47,7 @@ public sealed class GameRun : IDisposable
 	public void Start()
 	{
 		EngineLoop.Reset();
+		GoogleMobileAds.Api.RewardBasedVideoAd.ResetForTest();
 		Scene.Build("LM");
 		EngineLoop.Run(1);
 	}

@@ -16,6 +16,15 @@ namespace GoogleMobileAds.Api
 			get { return instance; }
 		}
 
+		/// <summary>
+		/// For tests only (no game code calls it): a new run of the app (GameRun) starts with the SDK
+		/// as a new process has it, with no handlers of an earlier run's objects and no ad.
+		/// </summary>
+		public static void ResetForTest()
+		{
+			instance = new RewardBasedVideoAd();
+		}
+
 		public event EventHandler<EventArgs> OnAdLoaded;
 		public event EventHandler<AdFailedToLoadEventArgs> OnAdFailedToLoad;
 		public event EventHandler<Reward> OnAdRewarded;
