@@ -400,7 +400,7 @@ public class BattleJobTests
 	}
 
 	// A moment passes; a message on the board ends as its clip does, 2 s after it began.
-	static string Pass(GameRun game, float seconds = 0.25f)
+	internal static string Pass(GameRun game, float seconds = 0.25f)
 	{
 		if (BoardShown()) game.Do("wait 2", "send StateQuestBoard.AnimationEndEvent");
 		return game.Do("wait " + seconds.ToString(System.Globalization.CultureInfo.InvariantCulture), "screen");
@@ -505,7 +505,7 @@ public class BattleJobTests
 
 	// Plays the battle to its end, making ten at each of the player's turns, until the board says
 	// "おでかけおわり！"; returns that screen.
-	static string Fight(GameRun game)
+	internal static string Fight(GameRun game)
 	{
 		string screen = "";
 		for (int k = 0; k < 400 && !screen.Contains("boardLabel: おでかけおわり！"); k++)

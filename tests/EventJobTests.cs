@@ -180,9 +180,8 @@ public class EventJobTests
 			Assert.Equal("1", Request(game, "quest_start").Fields["ranking_id"]);
 			Assert.Equal("6", Request(game, "quest_start").Fields["quest_id"]);
 
-			// The battle cannot end yet on this branch (StateQuest is branch issue8's): the result
-			// upload that StateQuest starts when the battle ends is started here.
-			StateQuest.Instance.StartCoroutine(StateQuest.Instance.connect());
+			BattleJobTests.Fight(game);
+			BattleJobTests.Pass(game, 3);
 			game.Do("wait 2", "send StateDialog.OkButtonEvent", "send StateDialog.destroy", "wait 1",
 				"send StateDialog.OkButtonEvent", "send StateDialog.destroy", "wait 60");
 			Assert.Equal("1", Request(game, "quest_save").Fields["ranking_id"]);
@@ -238,8 +237,8 @@ public class EventJobTests
 			Assert.Equal("1", Request(game, "quest_start").Fields["combo_challenge_id"]);
 			Assert.Equal("9", Request(game, "quest_start").Fields["quest_id"]);
 
-			// As in J29, the result upload of the battle's end is started here.
-			StateQuest.Instance.StartCoroutine(StateQuest.Instance.connect());
+			BattleJobTests.Fight(game);
+			BattleJobTests.Pass(game, 3);
 			screen = game.Do("wait 3", "send StateComboChallengeResult.BaloonAnimationEndEvent", "wait 3", "screen");
 			var save = Request(game, "quest_save");
 			Assert.Equal("1", save.Fields["combo_challenge_id"]);
