@@ -49,7 +49,6 @@ public sealed class GameRun : IDisposable
 		EngineLoop.Reset();
 		// A new process starts with the game's static state new: the guide's queue is empty.
 		StateGuide.GuideQueue.Clear();
-		GoogleMobileAds.Api.RewardBasedVideoAd.ResetForTest();
 		Scene.Build("LM");
 		EngineLoop.Run(1);
 	}

@@ -16,13 +16,14 @@ namespace GoogleMobileAds.Api
 			get { return instance; }
 		}
 
-		/// <summary>
-		/// For tests only (no game code calls it): a new run of the app (GameRun) starts with the SDK
-		/// as a new process has it, with no handlers of an earlier run's objects and no ad.
-		/// </summary>
-		public static void ResetForTest()
+		// A new start of the app (EngineLoop.Reset) has the SDK as a new process has it: no handlers
+		// of an earlier run's objects and no ad.
+		static RewardBasedVideoAd()
 		{
-			instance = new RewardBasedVideoAd();
+			UnityEngine.EngineLoop.Restarting += delegate
+			{
+				instance = new RewardBasedVideoAd();
+			};
 		}
 
 		public event EventHandler<EventArgs> OnAdLoaded;
