@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -14,6 +15,15 @@ namespace Garveto
     {
         // 大量のレコードを一度に扱わなくてはならない場合は、下記の最大件数づつ処理する
         public const int MULTI_SET_MAX = 500;
+
+        // Mono.Data.Sqlite binds the ? values of one statement in time that grows with the square of
+        // their number (a statement with hundreds of them takes seconds), so MultiInsert writes this
+        // many rows per statement; the widest table (master_quest, 17 columns) gives 170 values.
+        // The user models' distinct inserts were written with statements of 10 rows.
+        private const int MULTI_INSERT_ROWS = 10;
+
+        // SQLite's old default limit of ? values in one statement.
+        private const int MULTI_INSERT_MAX_VALUES = 999;
 
         public void Awake()
         {
@@ -128,6 +138,31 @@ namespace Garveto
                 return false;
             }
             return true;
+        }
+
+        /// <summary>
+        /// Inserts the rows in order, MULTI_INSERT_ROWS a statement (fewer when a row is so wide that
+        /// they would pass 999 values): insert_sql + "select " + row_sql + " union all select " +
+        /// row_sql ..., with each row's values bound to the ? of its row_sql, so with "insert or
+        /// replace" a repeated key keeps the last row. With distinct, the rows of one statement are
+        /// joined by " union select " instead, which drops repeated rows and writes the rest of that
+        /// statement sorted by their values. No rows, no statement.
+        /// </summary>
+        public static void MultiInsert(SqliteDatabase sql_DB, string insert_sql, string row_sql, List<object[]> rows, bool distinct = false)
+        {
+            int start = 0;
+            while (start < rows.Count) {
+                int rows_per_insert = Math.Min (MULTI_INSERT_ROWS, MULTI_INSERT_MAX_VALUES / Math.Max (1, rows [start].Length));
+                int end = Math.Min (rows.Count, start + Math.Max (1, rows_per_insert));
+                string sql = insert_sql;
+                List<object> args = new List<object> ();
+                for (int i = start; i < end; i++) {
+                    sql += (i == start ? "select " : (distinct ? " union select " : " union all select ")) + row_sql;
+                    args.AddRange (rows [i]);
+                }
+                sql_DB.ExecuteNonQuery (sql, args.ToArray ());
+                start = end;
+            }
         }
 
     }

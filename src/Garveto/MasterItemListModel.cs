@@ -7,12 +7,6 @@ namespace Garveto
 {
 	public class MasterItemListModel : SingletonMonoBehaviour<MasterItemListModel>
 	{
-		/// <summary>
-		/// Rows per insert statement: 200 rows of 4 values stay under SQLite's default limit of
-		/// 999 parameters.
-		/// </summary>
-		private const int ROWS_PER_INSERT = 200;
-
 		public void Awake ()
 		{
 			if (this != SingletonMonoBehaviour<MasterItemListModel>.Instance) {
@@ -38,36 +32,20 @@ namespace Garveto
 			CreateTable ();
 
 			SqliteDatabase sqliteDb = new SqliteDatabase (Application.persistentDataPath + "/db/garveto.db");
-			List<object> args = new List<object> ();
+			List<object[]> rows = new List<object[]> ();
 			foreach (object obj in master_item_objects.Values) {
 				Dictionary<string, object> master_item_dict = (Dictionary<string, object>)obj;
 				// Entries without item_id are skipped; a repeated item_id keeps the last row written.
 				if (master_item_dict.ContainsKey ("item_id")) {
-					args.Add (ToInteger (master_item_dict ["item_id"]));
-					args.Add (ToInteger (master_item_dict ["type"]));
-					args.Add (ToInteger (master_item_dict ["value"]));
-					args.Add (ToInteger (master_item_dict ["amount"]));
-					if (args.Count == ROWS_PER_INSERT * 4) {
-						InsertRows (sqliteDb, args);
-						args.Clear ();
-					}
+					rows.Add (new object[] {
+						ToInteger (master_item_dict ["item_id"]),
+						ToInteger (master_item_dict ["type"]),
+						ToInteger (master_item_dict ["value"]),
+						ToInteger (master_item_dict ["amount"])
+					});
 				}
 			}
-			if (0 < args.Count) {
-				InsertRows (sqliteDb, args);
-			}
-		}
-
-		/// <summary>
-		/// One "insert or replace" with a (?, ?, ?, ?) group per row held in args.
-		/// </summary>
-		private static void InsertRows (SqliteDatabase sqliteDb, List<object> args)
-		{
-			string insert_sql = "insert or replace into master_item (item_id, type, value, amount) values ";
-			for (int i = 0; i < args.Count / 4; i++) {
-				insert_sql += (i == 0 ? "" : ", ") + "(?, ?, ?, ?)";
-			}
-			sqliteDb.ExecuteNonQuery (insert_sql, args.ToArray ());
+			Database.MultiInsert (sqliteDb, "insert or replace into master_item (item_id, type, value, amount) ", "?, ?, ?, ?", rows);
 		}
 
 		private static long ToInteger (object value)

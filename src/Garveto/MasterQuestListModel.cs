@@ -7,14 +7,6 @@ namespace Garveto
 {
 	public class MasterQuestListModel : SingletonMonoBehaviour<MasterQuestListModel>
 	{
-		/// <summary>
-		/// Rows per insert statement: 50 rows of 17 values stay under SQLite's default limit of 999
-		/// parameters.
-		/// </summary>
-		private const int ROWS_PER_INSERT = 50;
-
-		private const int COLUMN_COUNT = 17;
-
 		// The quest being played and what its end reply said; set by the quest screens.
 		public bool IsSubspecies;
 		public bool IsWatchedAd;
@@ -75,54 +67,39 @@ namespace Garveto
 			CreateTable ();
 
 			SqliteDatabase sqliteDb = new SqliteDatabase (Application.persistentDataPath + "/db/garveto.db");
-			List<object> args = new List<object> ();
+			List<object[]> rows = new List<object[]> ();
 			foreach (object obj in master_quest_objects.Values) {
 				Dictionary<string, object> dict = (Dictionary<string, object>)obj;
 				// Entries without quest_id are skipped; any other missing key throws
 				// KeyNotFoundException. A repeated quest_id keeps the last row written.
 				if (dict.ContainsKey ("quest_id")) {
-					// The order here must match the column list in InsertRows.
-					args.Add (ToInteger (dict ["quest_id"]));
-					args.Add (Convert.ToString (dict ["name"]));
-					args.Add (ToInteger (dict ["difficulty"]));
-					args.Add (ToInteger (dict ["stamina"]));
-					args.Add (ToInteger (dict ["character_exp"]));
-					args.Add (ToInteger (dict ["first_clear_item_id"]));
-					args.Add (ToInteger (dict ["god_reward_second"]));
-					args.Add (ToInteger (dict ["open_at"]));
-					args.Add (ToInteger (dict ["close_at"]));
-					args.Add (ToInteger (dict ["time_zone_morning"]));
-					args.Add (ToInteger (dict ["time_zone_evening"]));
-					args.Add (ToInteger (dict ["time_zone_night"]));
-					args.Add (ToInteger (dict ["weather_sunny"]));
-					args.Add (ToInteger (dict ["weather_cloudy"]));
-					args.Add (ToInteger (dict ["weather_rainy"]));
-					args.Add (ToInteger (dict ["weather_snowy"]));
-					args.Add (JoinEnemyObject ((Dictionary<string, object>)dict ["enemy_object"]));
-					if (args.Count == ROWS_PER_INSERT * COLUMN_COUNT) {
-						InsertRows (sqliteDb, args);
-						args.Clear ();
-					}
+					// The order here must match the column list of the insert below.
+					rows.Add (new object[] {
+						ToInteger (dict ["quest_id"]),
+						Convert.ToString (dict ["name"]),
+						ToInteger (dict ["difficulty"]),
+						ToInteger (dict ["stamina"]),
+						ToInteger (dict ["character_exp"]),
+						ToInteger (dict ["first_clear_item_id"]),
+						ToInteger (dict ["god_reward_second"]),
+						ToInteger (dict ["open_at"]),
+						ToInteger (dict ["close_at"]),
+						ToInteger (dict ["time_zone_morning"]),
+						ToInteger (dict ["time_zone_evening"]),
+						ToInteger (dict ["time_zone_night"]),
+						ToInteger (dict ["weather_sunny"]),
+						ToInteger (dict ["weather_cloudy"]),
+						ToInteger (dict ["weather_rainy"]),
+						ToInteger (dict ["weather_snowy"]),
+						JoinEnemyObject ((Dictionary<string, object>)dict ["enemy_object"])
+					});
 				}
 			}
-			if (0 < args.Count) {
-				InsertRows (sqliteDb, args);
-			}
-		}
-
-		/// <summary>
-		/// One "insert or replace" with a group of 17 placeholders per row held in args.
-		/// </summary>
-		private static void InsertRows (SqliteDatabase sqliteDb, List<object> args)
-		{
 			string insert_sql = "insert or replace into master_quest (" +
 				"quest_id, name, difficulty, stamina, character_exp, first_clear_item_id, god_reward_second, open_at, close_at, " +
 				"time_zone_morning, time_zone_evening, time_zone_night, weather_sunny, weather_cloudy, weather_rainy, weather_snowy, " +
-				"enemy_object) values ";
-			for (int i = 0; i < args.Count / COLUMN_COUNT; i++) {
-				insert_sql += (i == 0 ? "" : ", ") + "(?, ?, ?, ?, ?, ?, ?, ?, ?, ?, ?, ?, ?, ?, ?, ?, ?)";
-			}
-			sqliteDb.ExecuteNonQuery (insert_sql, args.ToArray ());
+				"enemy_object) ";
+			Database.MultiInsert (sqliteDb, insert_sql, "?, ?, ?, ?, ?, ?, ?, ?, ?, ?, ?, ?, ?, ?, ?, ?, ?", rows);
 		}
 
 		/// <summary>

@@ -45,25 +45,8 @@ namespace Garveto
 					});
 				}
 			}
-			MultiInsert ("insert or replace into master_skill (skill_id, name, description, skill_type, value1, value2, turn, max_skill_level) ", "?, ?, ?, ?, ?, ?, ?, ?", rows);
-		}
-
-		/// <summary>
-		/// Writes 100 rows a statement ("insert ... select ?, ? union all select ?, ?"), which keeps
-		/// each statement under SQLite's old limit of 999 values; a repeated key keeps the last row.
-		/// </summary>
-		private static void MultiInsert (string insert_sql, string row_sql, List<object[]> rows)
-		{
 			SqliteDatabase sqliteDb = new SqliteDatabase (Application.persistentDataPath + "/db/garveto.db");
-			for (int start = 0; start < rows.Count; start += 100) {
-				string sql = insert_sql;
-				List<object> args = new List<object> ();
-				for (int i = start; i < rows.Count && i < start + 100; i++) {
-					sql += (i == start ? "select " : " union all select ") + row_sql;
-					args.AddRange (rows [i]);
-				}
-				sqliteDb.ExecuteNonQuery (sql, args.ToArray ());
-			}
+			Database.MultiInsert (sqliteDb, "insert or replace into master_skill (skill_id, name, description, skill_type, value1, value2, turn, max_skill_level) ", "?, ?, ?, ?, ?, ?, ?, ?", rows);
 		}
 
 		public struct MasterSkillModel

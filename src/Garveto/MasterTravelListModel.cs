@@ -60,25 +60,8 @@ namespace Garveto
 					});
 				}
 			}
-			MultiInsert ("insert or replace into master_travel (travel_id, location_name, latitude, longitude, open_at, close_at, quest_ids) ", "?, ?, ?, ?, ?, ?, ?", rows);
-		}
-
-		/// <summary>
-		/// Writes 100 rows a statement ("insert ... select ?, ? union all select ?, ?"), which keeps
-		/// each statement under SQLite's old limit of 999 values; a repeated key keeps the last row.
-		/// </summary>
-		private static void MultiInsert (string insert_sql, string row_sql, List<object[]> rows)
-		{
 			SqliteDatabase sqliteDb = new SqliteDatabase (Application.persistentDataPath + "/db/garveto.db");
-			for (int start = 0; start < rows.Count; start += 100) {
-				string sql = insert_sql;
-				List<object> args = new List<object> ();
-				for (int i = start; i < rows.Count && i < start + 100; i++) {
-					sql += (i == start ? "select " : " union all select ") + row_sql;
-					args.AddRange (rows [i]);
-				}
-				sqliteDb.ExecuteNonQuery (sql, args.ToArray ());
-			}
+			Database.MultiInsert (sqliteDb, "insert or replace into master_travel (travel_id, location_name, latitude, longitude, open_at, close_at, quest_ids) ", "?, ?, ?, ?, ?, ?, ?", rows);
 		}
 
 		public struct MasterTravelModel

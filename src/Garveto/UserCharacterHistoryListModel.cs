@@ -31,7 +31,7 @@ namespace Garveto
 			db.ExecuteQuery(query);
 		}
 
-		// データセット(Database.MULTI_SET_MAX件づつまとめて挿入)
+		// データセット(まとめて挿入)
 		public void MultiSet(Dictionary<string, object> user_character_history_objects) {
 			this.CreateTable();
 			var db = new SqliteDatabase(Application.persistentDataPath + "/db/garveto.db");
@@ -50,19 +50,12 @@ namespace Garveto
 				}
 			}
 
-			for (int start = 0; start < rows.Count; start += Database.MULTI_SET_MAX) {
-				var query = "insert or replace into user_character_history ("+
-					"character_id, "+
-					"count, "+
-					"is_got_heart, "+
-					"is_got_subspecies) ";
-				var args = new List<object>();
-				for (int n = start; n < Math.Min(start + Database.MULTI_SET_MAX, rows.Count); n++) {
-					query += (n == start ? "SELECT " : "UNION SELECT ") + "?, ?, ?, ? ";
-					args.AddRange(rows[n]);
-				}
-				db.ExecuteNonQuery(query, args.ToArray());
-			}
+			var query = "insert or replace into user_character_history ("+
+				"character_id, "+
+				"count, "+
+				"is_got_heart, "+
+				"is_got_subspecies) ";
+			Database.MultiInsert(db, query, "?, ?, ?, ?", rows, distinct: true);
 		}
 
 		// 1行をモデルに変換

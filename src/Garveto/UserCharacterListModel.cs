@@ -60,7 +60,7 @@ namespace Garveto
 			db.ExecuteQuery(query);
 		}
 
-		// データセット(Database.MULTI_SET_MAX件づつまとめて挿入)
+		// データセット(まとめて挿入)
 		public void MultiSet(Dictionary<string, object> user_character_objects) {
 			this.CreateTable();
 			var db = new SqliteDatabase(Application.persistentDataPath + "/db/garveto.db");
@@ -88,27 +88,20 @@ namespace Garveto
 				}
 			}
 
-			for (int start = 0; start < rows.Count; start += Database.MULTI_SET_MAX) {
-				var query = "insert or replace into user_character ("+
-					"stock_id, "+
-					"character_id, "+
-					"level, "+
-					"exp, "+
-					"hp, "+
-					"attack, "+
-					"time, "+
-					"heal, "+
-					"skill_id, "+
-					"skill_level, "+
-					"is_locked, "+
-					"is_subspecies) ";
-				var args = new List<object>();
-				for (int n = start; n < Math.Min(start + Database.MULTI_SET_MAX, rows.Count); n++) {
-					query += (n == start ? "SELECT " : "UNION SELECT ") + "?, ?, ?, ?, ?, ?, ?, ?, ?, ?, ?, ? ";
-					args.AddRange(rows[n]);
-				}
-				db.ExecuteNonQuery(query, args.ToArray());
-			}
+			var query = "insert or replace into user_character ("+
+				"stock_id, "+
+				"character_id, "+
+				"level, "+
+				"exp, "+
+				"hp, "+
+				"attack, "+
+				"time, "+
+				"heal, "+
+				"skill_id, "+
+				"skill_level, "+
+				"is_locked, "+
+				"is_subspecies) ";
+			Database.MultiInsert(db, query, "?, ?, ?, ?, ?, ?, ?, ?, ?, ?, ?, ?", rows, distinct: true);
 		}
 
 		// サーバーのキャラ1件をモデルに変換(is_newは結果リストだけが持つ)

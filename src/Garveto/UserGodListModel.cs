@@ -35,12 +35,7 @@ namespace Garveto
 			db.ExecuteQuery(query);
 		}
 
-		// Mono.Data.Sqlite binds the ? values of one statement in time that grows with the square of
-		// their number (a batch of Database.MULTI_SET_MAX rows takes seconds), so MultiSet inserts
-		// this many rows per statement.
-		private const int MULTI_SET_ROWS = 10;
-
-		// データセット(MULTI_SET_ROWS件づつまとめて挿入)
+		// データセット(まとめて挿入)
 		public void MultiSet(Dictionary<string, object> user_god_objects) {
 			this.CreateTable();
 			var db = new SqliteDatabase(Application.persistentDataPath + "/db/garveto.db");
@@ -65,22 +60,15 @@ namespace Garveto
 				}
 			}
 
-			for (int start = 0; start < rows.Count; start += MULTI_SET_ROWS) {
-				var query = "insert or replace into user_god ("+
-					"location_id, "+
-					"quest_id, "+
-					"total_score, "+
-					"marker, "+
-					"remain_marker, "+
-					"is_got, "+
-					"last_updated_at) ";
-				var args = new List<object>();
-				for (int n = start; n < Math.Min(start + MULTI_SET_ROWS, rows.Count); n++) {
-					query += (n == start ? "SELECT " : "UNION SELECT ") + "?, ?, ?, ?, ?, ?, ? ";
-					args.AddRange(rows[n]);
-				}
-				db.ExecuteNonQuery(query, args.ToArray());
-			}
+			var query = "insert or replace into user_god ("+
+				"location_id, "+
+				"quest_id, "+
+				"total_score, "+
+				"marker, "+
+				"remain_marker, "+
+				"is_got, "+
+				"last_updated_at) ";
+			Database.MultiInsert(db, query, "?, ?, ?, ?, ?, ?, ?", rows, distinct: true);
 		}
 
 		// 1行をモデルに変換

@@ -27,33 +27,21 @@ namespace Garveto
 			db.ExecuteQuery(query);
 		}
 
-		// Mono.Data.Sqlite binds the ? values of one statement in time that grows with the square of
-		// their number (a batch of Database.MULTI_SET_MAX rows takes seconds), so MultiSet inserts
-		// this many rows per statement.
-		private const int MULTI_SET_ROWS = 10;
-
-		// データセット(MULTI_SET_ROWS件づつまとめて挿入)
+		// データセット(まとめて挿入)
 		public void MultiSet(Dictionary<string, object> user_title_objects) {
 			this.CreateTable();
 			var db = new SqliteDatabase(Application.persistentDataPath + "/db/garveto.db");
 
-			var rows = new List<object>();
+			var rows = new List<object[]>();
 			foreach (object object_item in user_title_objects.Values) {
 				Dictionary<string, object> user_title_object = (Dictionary<string, object>) object_item;
 				if (user_title_object.ContainsKey("title_id")) {
-					rows.Add(int.Parse(user_title_object["title_id"].ToString()));
+					rows.Add(new object[] { int.Parse(user_title_object["title_id"].ToString()) });
 				}
 			}
 
-			for (int start = 0; start < rows.Count; start += MULTI_SET_ROWS) {
-				var query = "insert or replace into user_title (title_id) ";
-				var args = new List<object>();
-				for (int n = start; n < Math.Min(start + MULTI_SET_ROWS, rows.Count); n++) {
-					query += (n == start ? "SELECT " : "UNION SELECT ") + "? ";
-					args.Add(rows[n]);
-				}
-				db.ExecuteNonQuery(query, args.ToArray());
-			}
+			var query = "insert or replace into user_title (title_id) ";
+			Database.MultiInsert(db, query, "?", rows, distinct: true);
 		}
 
 		// 全データをMapで取得
