@@ -429,7 +429,7 @@ public class BattleJobTests
 		return Numbers(game.Screen());
 	}
 
-	static int[] Numbers(string screen)
+	internal static int[] Numbers(string screen)
 	{
 		return screen.Split('\n').Where(l => l.StartsWith("Number.numberTextLabel: "))
 			.Select(l => int.Parse(l.Substring("Number.numberTextLabel: ".Length))).ToArray();
@@ -437,7 +437,7 @@ public class BattleJobTests
 
 	// One operation as the player does it: touch the first number, drag to the operator (up +,
 	// left -, down ×, right ÷), let go, touch the second.
-	static string Operate(GameRun game, int first, char op, int second)
+	internal static string Operate(GameRun game, int first, char op, int second)
 	{
 		string drag = op == '+' ? "drag 0 100" : op == '-' ? "drag -100 0" : op == '*' ? "drag 0 -100" : "drag 100 0";
 		return game.Do("touch Number#" + first, drag, "release", "touch Number#" + second, "release", "wait 0.3", "screen");

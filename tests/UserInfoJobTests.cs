@@ -184,10 +184,12 @@ public class UserInfoJobTests
 		}
 	}
 
-	static void TapGuide(GameRun game, int times)
+	// The player taps the guide that many times; returns the screen.
+	internal static string TapGuide(GameRun game, int times)
 	{
 		for (int i = 0; i < times; i++)
 			game.Do("send StateGuide.TapEvent", "wait 1");
+		return game.Screen();
 	}
 
 	// J49 in the tutorial's last step: the guide leads from the user info page to the tutorial's
