@@ -145,8 +145,7 @@ public class ShopEtcJobTests
 		Assert.DoesNotContain("StateDialogWebView", game.Do("send StateDialogWebView.OkButtonEvent", "screen"));
 	}
 
-	// J54: each screen's how-to-play page (the master battle's, QuestGod, is reached only after a
-	// quest: not here).
+	// J54: each screen's how-to-play page (the master battle's, QuestGod, after a quest).
 	[Fact]
 	public void HowToPlayPages()
 	{
@@ -172,6 +171,18 @@ public class ShopEtcJobTests
 			Assert.Equal("UIDialogHowToPlay(Clone)", Commands.Find("StateDialog").gameObject.name);
 			Assert.StartsWith("state: God", game.Do("send StateDialog.OkButtonEvent", "send StateDialog.destroy", "send StateUserInfo.GodButtonEvent", "wait 3", "screen"));
 			HowToPlay(game, "StateGod", "game-server.example/lm/webview/how_to_play/egg.php");
+
+			// The master challenge's page, after a quest from the map and its result (its first
+			// clear, rank up and day's first bonus closed).
+			game.Do("send StateFooter.HomeButtonEvent", "wait 5", "send MapCharacter.OnMapCharacterPressEvent", "wait 1", "send StateQuestConfirm.OkButtonEvent",
+				"send StateQuestConfirmDeck.OkButtonEvent", "wait 1", "send StateQuestConfirmDeck.destroy", "wait 3");
+			BattleJobTests.Fight(game);
+			Assert.StartsWith("state: QuestResult", BattleJobTests.Pass(game, 3));
+			game.Do("send StateDialog.OkButtonEvent", "send StateDialog.destroy", "wait 1", "send StateDialog.OkButtonEvent", "send StateDialog.destroy",
+				"wait 1", "touch", "wait 1", "release", "wait 1", "send StateQuestResult.OnPress", "wait 1", "send StateQuestResult.OnPress", "wait 1",
+				"send StateQuestResult.OnPress", "wait 0.5", "send StateDialogGet.OkButtonEvent", "send StateDialogGet.destroy");
+			Assert.StartsWith("state: QuestGod", game.Do("send StateQuestResult.OnPress", "wait 3", "screen"));
+			HowToPlay(game, "StateQuestGod", "game-server.example/lm/webview/how_to_play/master.php");
 		}
 	}
 
