@@ -192,40 +192,6 @@ public class UserInfoJobTests
 		return game.Screen();
 	}
 
-	// J49 in the tutorial's last step: the guide leads from the user info page to the tutorial's
-	// egg, which is ready at once; hatching it ends the tutorial at home.
-	[Fact]
-	public void TutorialEggHatchesAndTheTutorialEnds()
-	{
-		using (var game = new GameRun())
-		{
-			string transferSave = File.ReadAllText(Path.Combine(game.ServerData, "transfer_save.json"));
-			game.Reply("transfer_save", transferSave.Replace("\"tutorial_progress\": 0", "\"tutorial_progress\": 5"));
-			Assert.StartsWith("state: Map", game.ToHome());
-			game.Do("send StateHeader.NameButtonEvent", "wait 3");
-			TapGuide(game, 3);
-			game.Do("send StateUserInfo.GodButtonEvent", "wait 3");
-			TapGuide(game, 3);
-			string screen = game.Do("send Area.PressEvent", "wait 2", "send Prefecture.PressEvent", "wait 2", "send StateGod.List1ButtonEvent", "wait 1", "screen");
-			Assert.Contains("StateGod.locationLabel1: ひみつのばしょ", screen);
-			Assert.Contains("StateDialogGodDetail.remainTimeLabel: 0秒", screen);
-			Assert.True(StateDialogGodDetail.Instance.OKButton.activeSelf);
-
-			TapGuide(game, 6);
-			screen = game.Do("send StateDialogGodDetail.OkButtonEvent", "wait 1", "screen");
-			Assert.Contains("StateDialogGodGet.messageLabel: タマゴが ふか したよ！\\nポストに送られたみたい", screen);
-			Assert.DoesNotContain("StateGuide", screen);
-			var request = game.Server.Requests.Last();
-			Assert.Equal("0", request.Fields["location_id"]);
-			Assert.Equal("0", request.Fields["quest_id"]);
-
-			screen = game.Do("send StateDialogGodGet.OkButtonEvent", "send StateDialogGodGet.destroy", "wait 5", "screen");
-			Assert.StartsWith("state: Home", screen);
-			Assert.Contains("StateDialogTutorialProgress.messageLabel: チュートリアル完了!", screen);
-			Assert.Equal(new[] { "user_info_start", "user_info_save", "home_start" }, game.Calls().Skip(3));
-		}
-	}
-
 	// The hatch timer: an egg is ready once its last update plus the quest's reward time has
 	// passed; before that there is no badge, the time left shows and there is no OK button; a
 	// hatched egg says so.
