@@ -141,6 +141,20 @@ namespace Garveto
         }
 
         /// <summary>
+        /// Comma separated ids as the master data store them; empty pieces are skipped, a 0 is kept.
+        /// </summary>
+        public static List<int> ParseIds(string ids_text)
+        {
+            List<int> ids_list = new List<int> ();
+            foreach (string id in ids_text.Split (',')) {
+                if (id != string.Empty) {
+                    ids_list.Add (int.Parse (id));
+                }
+            }
+            return ids_list;
+        }
+
+        /// <summary>
         /// Inserts the rows in order, MULTI_INSERT_ROWS a statement (fewer when a row is so wide that
         /// they would pass 999 values): insert_sql + "select " + row_sql + " union all select " +
         /// row_sql ..., with each row's values bound to the ? of its row_sql, so with "insert or

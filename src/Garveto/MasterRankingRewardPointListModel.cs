@@ -65,7 +65,7 @@ namespace Garveto
 				MasterRankingRewardPointModel master_ranking_reward_point;
 				master_ranking_reward_point = new MasterRankingRewardPointModel ();
 				master_ranking_reward_point.point = int.Parse (row ["point"].ToString ());
-				master_ranking_reward_point.itemIds = parseItemIds (row ["item_ids"].ToString ());
+				master_ranking_reward_point.itemIds = Database.ParseIds (row ["item_ids"].ToString ());
 				master_ranking_reward_point_list.Add (master_ranking_reward_point.point, master_ranking_reward_point);
 			}
 			return master_ranking_reward_point_list;
@@ -85,26 +85,9 @@ namespace Garveto
 			DataTable table = sqliteDb.ExecuteQuery (sql, ranking_id, point);
 			foreach (DataRow row in table.Rows) {
 				master_ranking_reward_point.point = int.Parse (row ["point"].ToString ());
-				master_ranking_reward_point.itemIds = parseItemIds (row ["item_ids"].ToString ());
+				master_ranking_reward_point.itemIds = Database.ParseIds (row ["item_ids"].ToString ());
 			}
 			return master_ranking_reward_point;
-		}
-
-		/// <summary>
-		/// Comma separated ids; empty pieces are skipped.
-		/// </summary>
-		private List<int> parseItemIds (string item_ids)
-		{
-			List<int> item_ids_list = new List<int> ();
-			if (item_ids != string.Empty) {
-				string[] ids = item_ids.Split (new string[]{","}, System.StringSplitOptions.None);
-				foreach (string id in ids) {
-					if (id != null && id != string.Empty) {
-						item_ids_list.Add (int.Parse (id));
-					}
-				}
-			}
-			return item_ids_list;
 		}
 	}
 }

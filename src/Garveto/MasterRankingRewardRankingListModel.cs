@@ -67,27 +67,10 @@ namespace Garveto
 				master_ranking_reward_ranking = new MasterRankingRewardRankingModel ();
 				master_ranking_reward_ranking.rankingUpper = int.Parse (row ["ranking_upper"].ToString ());
 				master_ranking_reward_ranking.rankingUnder = int.Parse (row ["ranking_under"].ToString ());
-				master_ranking_reward_ranking.itemIds = parseItemIds (row ["item_ids"].ToString ());
+				master_ranking_reward_ranking.itemIds = Database.ParseIds (row ["item_ids"].ToString ());
 				master_ranking_reward_ranking_list.Add (master_ranking_reward_ranking.rankingUpper, master_ranking_reward_ranking);
 			}
 			return master_ranking_reward_ranking_list;
-		}
-
-		/// <summary>
-		/// Comma separated ids; empty pieces are skipped.
-		/// </summary>
-		private List<int> parseItemIds (string item_ids)
-		{
-			List<int> item_ids_list = new List<int> ();
-			if (item_ids != string.Empty) {
-				string[] ids = item_ids.Split (new string[]{","}, System.StringSplitOptions.None);
-				foreach (string id in ids) {
-					if (id != null && id != string.Empty) {
-						item_ids_list.Add (int.Parse (id));
-					}
-				}
-			}
-			return item_ids_list;
 		}
 	}
 }

@@ -180,26 +180,9 @@ namespace Garveto
 			master_search.underLotteryCount = int.Parse (row ["under_lottery_count"].ToString ());
 			master_search.underSpecialCount = int.Parse (row ["under_special_count"].ToString ());
 			master_search.underBalloon = row ["under_balloon"].ToString ();
-			master_search.recommendCharacterIds = parseIds (row ["recommend_character_ids"].ToString ());
-			master_search.recommendSkillIds = parseIds (row ["recommend_skill_ids"].ToString ());
+			master_search.recommendCharacterIds = Database.ParseIds (row ["recommend_character_ids"].ToString ());
+			master_search.recommendSkillIds = Database.ParseIds (row ["recommend_skill_ids"].ToString ());
 			return master_search;
-		}
-
-		/// <summary>
-		/// Comma separated ids; empty pieces are skipped, while a 0 (no skill) is kept.
-		/// </summary>
-		private List<int> parseIds (string ids_text)
-		{
-			List<int> ids_list = new List<int> ();
-			if (ids_text != string.Empty) {
-				string[] ids = ids_text.Split (new string[]{","}, System.StringSplitOptions.None);
-				foreach (string id in ids) {
-					if (id != null && id != string.Empty) {
-						ids_list.Add (int.Parse (id));
-					}
-				}
-			}
-			return ids_list;
 		}
 	}
 }

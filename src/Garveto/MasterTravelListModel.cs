@@ -101,12 +101,7 @@ namespace Garveto
 				master_travel.longitude = float.Parse (row ["longitude"].ToString ());
 				master_travel.openAt = long.Parse (row ["open_at"].ToString ());
 				master_travel.closeAt = long.Parse (row ["close_at"].ToString ());
-				master_travel.questIds = new List<int> ();
-				foreach (string quest_id in row ["quest_ids"].ToString ().Split (',')) {
-					if (quest_id != string.Empty) {
-						master_travel.questIds.Add (int.Parse (quest_id));
-					}
-				}
+				master_travel.questIds = Database.ParseIds (row ["quest_ids"].ToString ());
 				if (master_travel.openAt <= now && now <= master_travel.closeAt) {
 					master_travel_list.Add (master_travel.travelId, master_travel);
 				}
