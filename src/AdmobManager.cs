@@ -48,6 +48,14 @@ public class AdmobManager : SingletonMonoBehaviour<AdmobManager> {
         this.bannerView.LoadAd(request, adUnitId);
     }
 
+    void OnDestroy(){
+        // The ad outlives this manager (a reload of the scene makes a new one), so its handlers go with it.
+        RewardBasedVideoAd.Instance.OnAdLoaded -= this.HandleOnAdLoaded;
+        RewardBasedVideoAd.Instance.OnAdRewarded -= this.HandleRewardBasedVideoRewarded;
+        RewardBasedVideoAd.Instance.OnAdClosed -= this.HandleRewardBasedVideoRewardedClosed;
+        RewardBasedVideoAd.Instance.OnAdFailedToLoad -= this.HandleRewardBasedVideoRewardedFailed;
+    }
+
     public void HandleOnAdLoaded(object sender, EventArgs args){
         Debug.LogError("aaaaaaaaaaaaaaaaaaaaaaopen");
     }

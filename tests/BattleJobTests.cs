@@ -89,14 +89,15 @@ public class BattleJobTests
 	}
 
 	// J20: beaten, the player watches the video and goes on; beaten again the same quest, the
-	// video is not offered a second time, and the player gives up.
+	// video is not offered a second time, and the player gives up. The transfer of ToHome has
+	// loaded scene "LM" again: the ad reaches the new AdmobManager alone.
 	[Fact]
 	public void PlayerContinuesAfterAVideoOnce()
 	{
 		using (var game = new GameRun())
 		{
 			WornOut(game, 5);
-			ToBattle(game, true);
+			ToBattle(game);
 			Defeat(game);
 			game.Do("send StateDialogYesNo.OkButtonEvent", "send StateDialogYesNo.destroy");
 			string screen = Until(game, QuestState.MyTurn);
@@ -359,16 +360,10 @@ public class BattleJobTests
 	// --- the player's hands and the passing of time ---
 
 	// Home -> Map -> the first map character (赤れんがの駅舎, quest 1) -> OK -> team OK -> the battle,
-	// up to the player's first turn. reopen: the app is opened again before (the scene is new, as a
-	// player who opens the game finds it).
-	static string ToBattle(GameRun game, bool reopen = false)
+	// up to the player's first turn.
+	static string ToBattle(GameRun game)
 	{
 		game.ToHome();
-		if (reopen)
-		{
-			game.Start();
-			game.Do("send StateTitle.StartPressEvent", "wait 8");
-		}
 		game.Do("send StateHome.MapPressEvent", "wait 5", "send MapCharacter.OnMapCharacterPressEvent", "wait 1",
 			"send StateQuestConfirm.OkButtonEvent", "send StateQuestConfirmDeck.OkButtonEvent", "wait 1", "send StateQuestConfirmDeck.destroy", "wait 3");
 		return Until(game, QuestState.MyTurn);
