@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using Garveto;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -137,7 +138,8 @@ public class CraneJobTests
 
 	// J45: after a crystal crane's draw the player shares the first character on Twitter; the post
 	// succeeds, search_share gives it a new skill, the dialog shows it at Lv. 1 and OK goes on to
-	// the next character.
+	// the next character. The result screen is gone once the player is back at the crane: a later
+	// draw's share sends nothing for the earlier draw's characters.
 	[Fact]
 	public void SharingAResultGivesANewSkill()
 	{
@@ -161,6 +163,17 @@ public class CraneJobTests
 			screen = game.Do("send StateDialogSkillChange.OkButtonEvent", "send StateDialogSkillChange.destroy", "wait 4", "screen");
 			Assert.DoesNotContain("StateDialogSkillChange", screen);
 			Assert.Contains("StateSearchResult.nameLabel: ミズタマ", screen);
+
+			string[] next = { "send StateSearchResult.PressEvent", "send StateSearchResult.SkillCancelEvent", "send StateSearchResult.PressEvent", "wait 4" };
+			game.Do(next.Concat(next).Concat(new[] { "send StateSearchResult.ListOKPressEvent", "wait 3" }).ToArray());
+			var draw = JObject.Parse(File.ReadAllText(Path.Combine(game.ServerData, "search_save.json")));
+			draw["user_character_stock"] = new JObject(((JObject)draw["user_character_stock"]).Property("10"));
+			game.Reply("search_save", draw.ToString());
+			game.Do("send StateSearch.UpperButtonEvent", "wait 2", "send StateSearch.CraneAnimationEndEvent", "wait 4",
+				"send StateSearchResult.PressEvent", "send StateSearchResult.SkillChangeCenter", "send StateSearchResult.TwitterPressEvent", "wait 1");
+			string[] shared = game.Server.Requests.Where(r => r.EndPoint == "search_share").Select(r => r.Fields["stock_id"]).ToArray();
+			Assert.Equal("10", shared.Last());
+			Assert.Equal(new[] { "9" }, shared.Where(stock => stock != "10").ToArray());
 		}
 	}
 

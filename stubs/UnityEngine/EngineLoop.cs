@@ -324,6 +324,8 @@ namespace UnityEngine
 
 		internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator body)
 		{
+			// Unity's player refuses a coroutine on a destroyed component with this exception.
+			if (owner.destroyed) throw new NullReferenceException();
 			var r = new Routine { owner = owner, body = body, handle = new Coroutine() };
 			routines.Add(r);
 			Step(r);
