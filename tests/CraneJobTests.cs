@@ -32,6 +32,9 @@ public class CraneJobTests
 	// Closes a one-button dialog as the player's tap and the end of its closing clip do.
 	static readonly string[] CloseDialog = { "send StateDialog.OkButtonEvent", "send StateDialog.destroy", "wait 1" };
 
+	// Goes on to the next character of a result (passing by the skill panel) and shows the screen.
+	static readonly string[] NextCharacter = { "send StateSearchResult.PressEvent", "send StateSearchResult.SkillCancelEvent", "send StateSearchResult.PressEvent", "wait 4", "screen" };
+
 	static string[] SearchSaves(GameRun game)
 	{
 		return game.Server.Requests.Where(r => r.EndPoint == "search_save").Select(r => r.Fields["search_id"] + " " + r.Fields["button_position"]).ToArray();
@@ -106,13 +109,12 @@ public class CraneJobTests
 			Assert.Equal(new[] { "3 upper" }, SearchSaves(game));
 			Assert.True(File.Exists(Path.Combine(game.DataDir, "result.png")));
 
-			string[] next = { "send StateSearchResult.PressEvent", "send StateSearchResult.SkillCancelEvent", "send StateSearchResult.PressEvent", "wait 4", "screen" };
-			Assert.Contains("StateSearchResult.nameLabel: ミズタマ", game.Do(next));
-			screen = game.Do(next);
+			Assert.Contains("StateSearchResult.nameLabel: ミズタマ", game.Do(NextCharacter));
+			screen = game.Do(NextCharacter);
 			Assert.Contains("StateSearchResult.nameLabel: ヒカリン", screen);
 			Assert.Contains("StateSearchResult.skillNameLabel: ひかりのスコア", screen);
 
-			game.Do(next);
+			game.Do(NextCharacter);
 			var result = StateSearchResult.Instance;
 			Assert.Equal(StateSearchResult.SubState.List, result.subState);
 			Assert.Equal(new[] { "CharacterTypeFrame_5", "CharacterTypeFrame_2", "CharacterTypeFrame_6", "" },
@@ -164,8 +166,9 @@ public class CraneJobTests
 			Assert.DoesNotContain("StateDialogSkillChange", screen);
 			Assert.Contains("StateSearchResult.nameLabel: ミズタマ", screen);
 
-			string[] next = { "send StateSearchResult.PressEvent", "send StateSearchResult.SkillCancelEvent", "send StateSearchResult.PressEvent", "wait 4" };
-			game.Do(next.Concat(next).Concat(new[] { "send StateSearchResult.ListOKPressEvent", "wait 3" }).ToArray());
+			game.Do(NextCharacter);
+			game.Do(NextCharacter);
+			game.Do("send StateSearchResult.ListOKPressEvent", "wait 3");
 			var draw = JObject.Parse(File.ReadAllText(Path.Combine(game.ServerData, "search_save.json")));
 			draw["user_character_stock"] = new JObject(((JObject)draw["user_character_stock"]).Property("10"));
 			game.Reply("search_save", draw.ToString());
