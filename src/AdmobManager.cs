@@ -29,9 +29,6 @@ public class AdmobManager : SingletonMonoBehaviour<AdmobManager> {
 
     void requestAdmob(){
 
-        string adUnitId = "ca-app-pub-0000000000000000/0000000000";
-        string testDeviceId = "TEST_DEVICE_ID";
-
         // Get singleton reward based video ad reference.
         this.bannerView = RewardBasedVideoAd.Instance;
 
@@ -40,6 +37,12 @@ public class AdmobManager : SingletonMonoBehaviour<AdmobManager> {
         this.bannerView.OnAdRewarded += this.HandleRewardBasedVideoRewarded;
         this.bannerView.OnAdClosed += this.HandleRewardBasedVideoRewardedClosed;
         this.bannerView.OnAdFailedToLoad += this.HandleRewardBasedVideoRewardedFailed;
+        loadRewardAd();
+    }
+
+    private void loadRewardAd(){
+        string adUnitId = "ca-app-pub-0000000000000000/0000000000";
+        string testDeviceId = "TEST_DEVICE_ID";
         // Create an empty ad request.
         AdRequest request = new AdRequest.Builder()
         .AddTestDevice(testDeviceId)
@@ -75,6 +78,8 @@ public class AdmobManager : SingletonMonoBehaviour<AdmobManager> {
             // SkipAction is called only when a shown ad closes before any reward.
             SkipAction();
         }
+        // Load the next rewarded video ad once this one is closed.
+        loadRewardAd();
     }
 
     public void HandleRewardBasedVideoRewardedFailed(object sender, AdFailedToLoadEventArgs args)
