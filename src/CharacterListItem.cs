@@ -234,9 +234,9 @@ public class CharacterListItem : MonoBehaviour
 					// スキルあり
 					MasterSkillListModel.MasterSkillModel masterSkillModel = SingletonMonoBehaviour<MasterSkillListModel>.Instance.Get (this.userCharacterModel.skillId);
 					// With a skill, the item grays out only when the level is maxed and skillLevel
-					// is strictly above maxSkillLevel. Equal to the max skill level stays
+					// has reached maxSkillLevel. Below the max skill level it stays
 					// selectable.
-					if (this.masterCharacterModel.maxLevel <= this.userCharacterModel.level && masterSkillModel.maxSkillLevel < this.userCharacterModel.skillLevel) {
+					if (this.masterCharacterModel.maxLevel <= this.userCharacterModel.level && masterSkillModel.maxSkillLevel <= this.userCharacterModel.skillLevel) {
 						this.grayOut.SetActive (true);
 					}
 				}
