@@ -46,9 +46,8 @@ public class GPSManager : SingletonMonoBehaviour<GPSManager>
 
     public float GetLatitude()
     {
-        // Zero or negative values count as no fix, so any position south of the equator or west of
-        // Greenwich falls back to the default.
-        if (0 < Location.latitude)
+        // A zero value counts as no fix, so it falls back to the default.
+        if (0 != Location.latitude)
         {
             return Location.latitude;
         }
@@ -60,7 +59,7 @@ public class GPSManager : SingletonMonoBehaviour<GPSManager>
 
     public float GetLongitude()
     {
-        if (0 < Location.longitude)
+        if (0 != Location.longitude)
         {
             return Location.longitude;
         }
