@@ -263,9 +263,18 @@ public class AssetDownload : SingletonMonoBehaviour<AssetDownload> {
 
     SingletonMonoBehaviour<StateNowLoading>.Instance.SetGauge(1);
 
-    // The response body must be a plain integer. int.Parse throws on anything else, and then the
-    // state never leaves MasterDataVersionDownload except by timeout.
-    masterDataVersion = int.Parse(www.text);
+    // The response body must be a plain integer. Anything else shows the retry dialog.
+    int parsedVersion;
+    if (!int.TryParse(www.text, out parsedVersion)) {
+      Debug.LogError(www.text);
+      Instantiate(Resources.Load("UIDialog"));
+      SingletonMonoBehaviour<StateDialog>.Instance.message.text = "通信環境を整えて\nもう一度試してね";
+      SingletonMonoBehaviour<StateDialog>.Instance.callback = () => {
+        ResetStatus(true);
+      };
+      yield break;
+    }
+    masterDataVersion = parsedVersion;
     assetDownloadSubState = AssetDownloadSubState.MasterDataDownload;
   }
 
@@ -380,8 +389,18 @@ public class AssetDownload : SingletonMonoBehaviour<AssetDownload> {
         yield return www;
         if (!string.IsNullOrEmpty(www.error)) {
           Debug.Log(www.error);
-          // When the manifest fails, the coroutine exits before dequeuing or setting Wait.
-          // queueSubState then stays in Execute, which blocks every later queued load.
+          // When the manifest fails, the head entry is dropped and Wait is restored so later
+          // queued loads can still run.
+          SingletonMonoBehaviour<GameController>.Instance.setNowLoadingObject(false);
+          if (queue.Count > 0) {
+            queue.Dequeue();
+          }
+          if (queue.Count == 0) {
+            FadeManager.Instance.earth.color = new Color(1, 1, 1, 0);
+            FadeManager.Instance.loadingLabel.color = new Color(1, 1, 1, 0);
+            FadeManager.Instance.fadeObjects.SetActive(false);
+          }
+          queueSubState = QueueSubState.Wait;
           yield break;
         }
         if (www.assetBundle == null) Debug.LogError("マニフェストをロード開始" + www.assetBundle.name);
@@ -551,6 +570,10 @@ public class AssetDownload : SingletonMonoBehaviour<AssetDownload> {
         yield return www;
         if (!string.IsNullOrEmpty(www.error)) {
           Debug.Log(www.error);
+          if (textureQueue.Count > 0) {
+            textureQueue.Dequeue();
+          }
+          queueSubState = QueueSubState.Wait;
           yield break;
         }
         if (www.assetBundle == null) Debug.LogError("マニフェストをロード開始" + www.assetBundle.name);
@@ -661,6 +684,16 @@ public class AssetDownload : SingletonMonoBehaviour<AssetDownload> {
         }
         yield return www;
         if (!string.IsNullOrEmpty(www.error)) {
+          Debug.Log(www.error);
+          if (musicQueue.Count > 0) {
+            musicQueue.Dequeue();
+          }
+          if (musicQueue.Count == 0) {
+            FadeManager.Instance.earth.color = new Color(1, 1, 1, 0);
+            FadeManager.Instance.loadingLabel.color = new Color(1, 1, 1, 0);
+            FadeManager.Instance.fadeObjects.SetActive(false);
+          }
+          queueSubState = QueueSubState.Wait;
           yield break;
         }
         if (www.assetBundle == null) Debug.LogError("マニフェストをロード開始" + www.assetBundle.name);
