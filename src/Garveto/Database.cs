@@ -46,18 +46,17 @@ namespace Garveto
 
         public void DBCopy()
         {
-            // The check looks for an "/assets" folder but the call creates "/db", so this folder
-            // is created on every run where "/assets" is absent.
-            if (!Directory.Exists (Application.persistentDataPath + "/assets")) {
+            // The "/db" folder is created when it does not exist yet.
+            if (!Directory.Exists (Application.persistentDataPath + "/db")) {
                 Directory.CreateDirectory (Application.persistentDataPath + "/db");
             }
 
             // User tables are created only when the database file does not exist yet, so an
             // existing file keeps its user data untouched.
             if (!File.Exists (SingletonMonoBehaviour<GameController>.Instance.DB_PATH)) {
-                // File.Create returns an open stream that is not disposed here, so the file may
-                // stay open while the tables below are created.
-                File.Create (SingletonMonoBehaviour<GameController>.Instance.DB_PATH);
+                // File.Create returns an open stream, which is disposed at once so the file is
+                // closed before the tables below are created.
+                File.Create (SingletonMonoBehaviour<GameController>.Instance.DB_PATH).Dispose ();
 
                 SingletonMonoBehaviour<QuestGodListModel>.Instance.CreateTable ();
                 SingletonMonoBehaviour<UserCharacterListModel>.Instance.CreateTable ();
