@@ -110,9 +110,9 @@ public class GoogleMapManager : SingletonMonoBehaviour<GoogleMapManager>
         // 再取得のたびに小数点以下をちょっと減らす
         if (0 < noMapCount)
         {
-            // The decimal count comes from the float's default text form, so it depends on the
-            // culture's decimal separator.
-            string[] latArr = lat.ToString().Split('.');
+            // The decimal count comes from the float's invariant text form, whatever the culture's
+            // decimal separator.
+            string[] latArr = lat.ToString(System.Globalization.CultureInfo.InvariantCulture).Split('.');
             int latLength = latArr.Length > 1 ? latArr[1].Length : 0;
             if (noMapCount <= latLength)
             {
@@ -126,7 +126,7 @@ public class GoogleMapManager : SingletonMonoBehaviour<GoogleMapManager>
             }
 
             // 再取得のたびに小数点以下をちょっと減らす
-            string[] lngArr = lng.ToString().Split('.');
+            string[] lngArr = lng.ToString(System.Globalization.CultureInfo.InvariantCulture).Split('.');
             int lngLength = lngArr.Length > 1 ? lngArr[1].Length : 0;
 
             if (noMapCount <= lngLength)
@@ -151,9 +151,9 @@ public class GoogleMapManager : SingletonMonoBehaviour<GoogleMapManager>
         if (map_type == MapType.StaticMap) {
             // A static map starts its query with "center=", but a street view starts with
             // "&location=", which leaves an empty parameter right after "?".
-            result += "center=" + string.Format("{0},{1}", lat, lng);
+            result += "center=" + string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0},{1}", lat, lng);
         } else if (map_type == MapType.StreetView) {
-            result += "&location=" + string.Format("{0},{1}", lat, lng);
+            result += "&location=" + string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0},{1}", lat, lng);
         }
         result += "&zoom=" + zoom.ToString();
         result += "&size=" + string.Format("{0}x{0}", size);
