@@ -156,13 +156,16 @@ public class MapCharacter : MonoBehaviour {
             StateQuestConfirm questConfirm = questConfirmObject.GetComponent<StateQuestConfirm>();
             questConfirm.characterId = this.characterId;
         } else {
-            // An expired subspecies still opens UIQuestConfirmSubspecies after the dialog; the
-            // dialog's callback does not release the tap lock.
+            // An expired subspecies shows a dialog instead of UIQuestConfirmSubspecies; the
+            // dialog's callback releases the tap lock.
             if(StateMap.Instance.subspeciesStartTime + StateMap.Instance.subspeciesAppearTime < TimeUtil.GetUnixTimeNow()){
                 Instantiate(Resources.Load("UIDialog"));
                 StateDialog.Instance.message.text = "キャラがいなくなってしまったよ\nマップを読み込み直してね！";
                 StateDialog.Instance.callback = delegate() {
+                    StateMap.Instance.isTappable = true;
+                    State.Instance.OnPressHeaderAndFooter = false;
                 };
+                yield break;
             }
 
             Instantiate (Resources.Load ("UIQuestConfirmSubspecies"));
