@@ -52,6 +52,13 @@ public class Model : SingletonMonoBehaviour<Model>
 
 			var json_root = Json.Deserialize(www_text) as Dictionary<string, object>;
 
+			if (json_root == null)
+			{
+				callback = null;
+				parseFailure("予期せぬエラーが発生しました\nタイトルに戻ります");
+				return false;
+			}
+
 			if (json_root.ContainsKey("maintenance") == true)
 			{
 				var maintenance_dialog = Instantiate(Resources.Load("UIMaintenance")) as GameObject;
@@ -734,6 +741,7 @@ public class Model : SingletonMonoBehaviour<Model>
 
 	void parseFailure(string dialog_message)
 	{
+		callback = null;
 		SingletonMonoBehaviour<FadeManager>.Instance.Initialize();
 		Instantiate(Resources.Load("UIDialog"));
 		SingletonMonoBehaviour<StateDialog>.Instance.message.text = dialog_message;
