@@ -157,6 +157,11 @@ public class RankingRewardPointListItem : MonoBehaviour
     /// tap from a scroll drag.
     /// </summary>
     private Vector3 position;
+
+    /// <summary>
+    /// Whether each of slots 1 to 4 holds a search ticket reward. Set in setRewards.
+    /// </summary>
+    private bool[] searchTicketSlots = new bool[4];
     #endregion
 
     // Use this for initialization
@@ -174,7 +179,8 @@ public class RankingRewardPointListItem : MonoBehaviour
     {
         // Uses the same band as the ranking row: the scroll view's y plus the row's y must lie
         // between -350 and 250. Both search ticket icons and character images are toggled here.
-        // This overrides the activation made in setRewards on every frame, including empty slots.
+        // Search ticket icons are shown only in slots holding a search ticket; character images
+        // are toggled on every frame in all slots, including empty slots.
         if (this.scrollView.transform.localPosition.y + gameObject.transform.localPosition.y < -350 || 250 < this.scrollView.transform.localPosition.y + gameObject.transform.localPosition.y)
         {
             this.searchTicket1.gameObject.SetActive(false);
@@ -188,10 +194,10 @@ public class RankingRewardPointListItem : MonoBehaviour
         }
         else
         {
-            this.searchTicket1.gameObject.SetActive(true);
-            this.searchTicket2.gameObject.SetActive(true);
-            this.searchTicket3.gameObject.SetActive(true);
-            this.searchTicket4.gameObject.SetActive(true);
+            this.searchTicket1.gameObject.SetActive(this.searchTicketSlots[0]);
+            this.searchTicket2.gameObject.SetActive(this.searchTicketSlots[1]);
+            this.searchTicket3.gameObject.SetActive(this.searchTicketSlots[2]);
+            this.searchTicket4.gameObject.SetActive(this.searchTicketSlots[3]);
             this.characterImage1.gameObject.SetActive(true);
             this.characterImage2.gameObject.SetActive(true);
             this.characterImage3.gameObject.SetActive(true);
@@ -315,6 +321,7 @@ public class RankingRewardPointListItem : MonoBehaviour
                     });
 
                     this.searchTicket1.SetActive(true);
+                    this.searchTicketSlots[0] = true;
                     this.amountLabel1.text = "× " + masterItemModel.amount.ToString();
                 }
                 else if (masterItemModel.type == (int)InventoryConstants.ItemType.Title)
@@ -371,6 +378,7 @@ public class RankingRewardPointListItem : MonoBehaviour
                     });
 
                     this.searchTicket2.SetActive(true);
+                    this.searchTicketSlots[1] = true;
                     this.amountLabel2.text = "× " + masterItemModel.amount.ToString();
                 }
                 else if (masterItemModel.type == (int)InventoryConstants.ItemType.Title)
@@ -427,6 +435,7 @@ public class RankingRewardPointListItem : MonoBehaviour
                     });
 
                     this.searchTicket3.SetActive(true);
+                    this.searchTicketSlots[2] = true;
                     this.amountLabel3.text = "× " + masterItemModel.amount.ToString();
                 }
                 else if (masterItemModel.type == (int)InventoryConstants.ItemType.Title)
@@ -483,6 +492,7 @@ public class RankingRewardPointListItem : MonoBehaviour
                     });
 
                     this.searchTicket4.SetActive(true);
+                    this.searchTicketSlots[3] = true;
                     this.amountLabel4.text = "× " + masterItemModel.amount.ToString();
                 }
                 else if (masterItemModel.type == (int)InventoryConstants.ItemType.Title)
