@@ -91,6 +91,8 @@ public class StateCharacterDeck : SingletonMonoBehaviour<StateCharacterDeck>
         }
         if (!Input.GetMouseButton(0) && touchFlag) {
             touchFlag = false;
+            onPress = false;
+            time = 0f;
             // A horizontal drag longer than slideDistance (50 pixels) counts as a swipe: dragging
             // right steps to the previous team, dragging left to the next. Shorter drags are
             // ignored so taps on buttons don't change team.
@@ -101,8 +103,8 @@ public class StateCharacterDeck : SingletonMonoBehaviour<StateCharacterDeck>
                 RightButtonEvent();
             }
         }
-        // Press time only accumulates while a slot is held; it is reset to zero only by the
-        // character info callback.
+        // Press time only accumulates while a slot is held; it is reset to zero on release and by
+        // the character info callback.
         if (onPress) {
             time += Time.deltaTime;
         }
