@@ -187,6 +187,7 @@ public class StateCharacterEvolve : SingletonMonoBehaviour<StateCharacterEvolve>
 	private void setMaterialCharacters()
 	{
 		// 소재 캐릭터가 이미 표시되어 있으면 삭제.
+		this.checkStockIds.Clear();
         List<GameObject> characersList = new List<GameObject>();
 		// Children are gathered first and destroyed afterwards, so the loop never changes the
 		// children it is indexing.
