@@ -407,6 +407,10 @@ public class StateComboChallengeResult : SingletonMonoBehaviour<StateComboChalle
                 characterSprite.spriteName = characterId + "_big";
             });
         }
+        else
+        {
+            comboChallengeResultSubState = ComboChallengeResultSubState.BaloonAnimation;
+        }
     }
 
     public void BaloonAnimationEndEvent()
