@@ -62,6 +62,11 @@ public class StateDialogCharacterEnhanceResult : SingletonMonoBehaviour<StateDia
     float afterFillAmount;
 
     //==============================
+    // bool
+    //==============================
+    bool isClosing = false;
+
+    //==============================
     // delegate
     //==============================
     public delegate void Callback();
@@ -235,6 +240,11 @@ public class StateDialogCharacterEnhanceResult : SingletonMonoBehaviour<StateDia
     /// </summary>
     public void OkButtonEvent()
     {
+        if (isClosing)
+        {
+            return;
+        }
+        isClosing = true;
         if (callback != null)
         {
             callback();
