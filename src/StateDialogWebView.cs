@@ -46,6 +46,9 @@ public class StateDialogWebView : SingletonMonoBehaviour<StateDialogWebView> {
     // ボタンの数 1（一つ） or 2（二つ）
     public int buttonNumber = 1;
     
+    // ボタン押下済みフラグ
+    private bool isPressed = false;
+    
     // 文字列処理
     private static System.Action<string> mk;
 
@@ -116,7 +119,11 @@ public class StateDialogWebView : SingletonMonoBehaviour<StateDialogWebView> {
     //==============================================================================
     // OKボタン押下イベント
     public void OkButtonEvent() {
-        // There is no press guard, so every tap runs the yes callback again.
+        // The press guard lets the yes callback run only once.
+        if (isPressed) {
+            return;
+        }
+        isPressed = true;
         SingletonMonoBehaviour<SoundManager>.Instance.PlaySoundEffect("decide");
         if (yesCallback != null) {
             yesCallback();
@@ -137,7 +144,11 @@ public class StateDialogWebView : SingletonMonoBehaviour<StateDialogWebView> {
     
     // ダーク(二つボタン)押下イベント
     public void CancelButtonEvent() {
-        // There is no press guard on Cancel either.
+        // The press guard also covers Cancel.
+        if (isPressed) {
+            return;
+        }
+        isPressed = true;
         if (noCallback != null) {
             noCallback();
         }
