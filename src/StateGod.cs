@@ -740,6 +740,7 @@ public class StateGod : SingletonMonoBehaviour<StateGod>
 		} else if (godSubState == GodSubState.Prefecture) {
 			godSubState = GodSubState.AreaStart;
 		} else if (godSubState == GodSubState.Location) {
+			page = 1;
 			godSubState = GodSubState.PrefectureStart;
 		}
 	}
