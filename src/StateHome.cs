@@ -60,6 +60,7 @@ public class StateHome : SingletonMonoBehaviour<StateHome> {
 	private int characterOrder = 1;
 	private float animationTime = 7.0f;
 	private Vector3 characterPosition = new Vector3();
+	private bool gpsDialogOpen = false;
 
 	public void Awake() {
 		// Returns early for a duplicate instance. Start still runs on that object.
@@ -104,9 +105,11 @@ public class StateHome : SingletonMonoBehaviour<StateHome> {
 			if (Garveto.UserMapModel.Instance.Get().tutorialProgress != Garveto.UserMapModel.TutorialProgress.Finish1) {
 				if (Garveto.UserMapModel.Instance.Get().tutorialProgress != Garveto.UserMapModel.TutorialProgress.Finish4) {
 					StateHomeBar.Instance.webViewObject.SetVisibility(false);
+					gpsDialogOpen = true;
 					GameObject uiDialog = (GameObject)Instantiate(Resources.Load("UIDialog"));
 					StateDialog.Instance.message.text = "端末のGPS設定をONにすると\nおでかけできるせかいが広がるよ！";
 					StateDialog.Instance.callback = delegate() {
+						gpsDialogOpen = false;
 						StateHomeBar.Instance.webViewObject.SetVisibility(true);
 					};
 				}
@@ -164,7 +167,9 @@ public class StateHome : SingletonMonoBehaviour<StateHome> {
 			break;
 
 		case SubState.Finish:
-			StateHomeBar.Instance.webViewObject.SetVisibility(true);
+			if (!gpsDialogOpen) {
+				StateHomeBar.Instance.webViewObject.SetVisibility(true);
+			}
 
 			subState = SubState.Wait;
 			break;
