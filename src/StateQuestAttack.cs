@@ -308,10 +308,10 @@ public class StateQuestAttack : SingletonMonoBehaviour<StateQuestAttack>
                     {
                         userHeal += Mathf.CeilToInt(attackModel.heal * (1f + attackModel.combo * 0.1f));
                     }
-                    // skillHealWeight is rounded up to a whole number before it multiplies, so a
-                    // weight of 1.2 doubles healing. Example: heal 10, combo 3 on both slots gives
-                    // 13 + 13 = 26, and with weight 1.2 the result is 26 × 2 = 52.
-                    userHeal *= Mathf.CeilToInt(attackModel.skillHealWeight);
+                    // skillHealWeight scales the sum by its exact value and the result is rounded
+                    // up. Example: heal 10, combo 3 on both slots gives 13 + 13 = 26, and with
+                    // weight 1.2 the result is ceil(26 × 1.2) = 32.
+                    userHeal = Mathf.CeilToInt(userHeal * attackModel.skillHealWeight);
 
                     if (0 < userHeal)
                     {
