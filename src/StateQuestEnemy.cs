@@ -384,8 +384,9 @@ public class StateQuestEnemy : SingletonMonoBehaviour<StateQuestEnemy>
 	}
 
 	/// <summary>
-	/// A negative plus_hp deals damage. The result is clamped to the range 0 to the master hp
-	/// value, and the gauge is set to the ratio of the two. For example, hp 40 out of 200 gives a
+	/// A negative plus_hp deals damage. The result is clamped to the range 0 to the maximum hp,
+	/// which is the master hp value, doubled for slot 1 in a subspecies quest, and the gauge is
+	/// set to the ratio of the two. For example, hp 40 out of 200 gives a
 	/// fill of 0.2.
 	/// </summary>
 	public void PlusEnemyHP (int order, int plus_hp)
@@ -394,8 +395,12 @@ public class StateQuestEnemy : SingletonMonoBehaviour<StateQuestEnemy>
 			enemyHp1 += plus_hp;
 
 			// 最大値との比較
-			if (SingletonMonoBehaviour<StateQuestEnemy>.Instance.masterEnemyModel1.hp < enemyHp1) {
-				enemyHp1 = SingletonMonoBehaviour<StateQuestEnemy>.Instance.masterEnemyModel1.hp;
+			int maxHp1 = SingletonMonoBehaviour<StateQuestEnemy>.Instance.masterEnemyModel1.hp;
+			if (SingletonMonoBehaviour<MasterQuestListModel>.Instance.IsSubspecies) {
+				maxHp1 *= 2;
+			}
+			if (maxHp1 < enemyHp1) {
+				enemyHp1 = maxHp1;
 			}
 
 			// マイナス補正
@@ -405,7 +410,7 @@ public class StateQuestEnemy : SingletonMonoBehaviour<StateQuestEnemy>
 
 			// The master hp must be above zero, or this division produces a gauge fill that is not
 			// a number.
-			enemyHpGauge1.fillAmount = (float)enemyHp1 / (float)SingletonMonoBehaviour<StateQuestEnemy>.Instance.masterEnemyModel1.hp;
+			enemyHpGauge1.fillAmount = (float)enemyHp1 / (float)maxHp1;
 		} else if (order == 2) {
 			enemyHp2 += plus_hp;
 
