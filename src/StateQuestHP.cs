@@ -46,7 +46,7 @@ public class StateQuestHP : SingletonMonoBehaviour<StateQuestHP> {
 		if (hpMinusStartFlag) {
 			float confirmHpGauge = 1f - (float)(userHpMax - userHp) / userHpMax;
 			if (confirmHpGauge < userHpGauge.fillAmount) {
-				userHpGauge.fillAmount -= Time.deltaTime;
+				userHpGauge.fillAmount = Mathf.Max(userHpGauge.fillAmount - Time.deltaTime, confirmHpGauge);
 				userHpLabel.text = (int)(userHpMax * userHpGauge.fillAmount) + " / " + userHpMax;
                 // The gauge reaching empty ends the battle only while the enemy is acting, so a
                 // hit in another substate does not force a loss.
