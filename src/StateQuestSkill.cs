@@ -650,10 +650,10 @@ public class StateQuestSkill : SingletonMonoBehaviour<StateQuestSkill>
             DoSkill(1, SingletonMonoBehaviour<StateQuestCharacter>.Instance.userCharacterModel1);
             MasterSkillListModel.MasterSkillModel skillModel = SingletonMonoBehaviour<MasterSkillListModel>.Instance.Get(SingletonMonoBehaviour<StateQuestCharacter>.Instance.userCharacterModel1.skillId);
             // The recharge is the skill's base turns minus the skill level. For example, 8 turns
-            // at level 3 give a count of 5. A level at or above the base turns gives 0 or less,
+            // at level 3 give a count of 5. A level at or above the base turns gives 0,
             // which shows right away and is treated as ready on the next turn.
-            skillCount1 = (skillModel.turn - SingletonMonoBehaviour<StateQuestCharacter>.Instance.userCharacterModel1.skillLevel);
-            SingletonMonoBehaviour<StateQuestCharacter>.Instance.skillCountLabel1.text = (skillModel.turn - SingletonMonoBehaviour<StateQuestCharacter>.Instance.userCharacterModel1.skillLevel).ToString();
+            skillCount1 = Mathf.Max(0, skillModel.turn - SingletonMonoBehaviour<StateQuestCharacter>.Instance.userCharacterModel1.skillLevel);
+            SingletonMonoBehaviour<StateQuestCharacter>.Instance.skillCountLabel1.text = skillCount1.ToString();
             StopSkillOKAnimation(1);
         }
         else if (skillCount1 == -1)
@@ -702,8 +702,8 @@ public class StateQuestSkill : SingletonMonoBehaviour<StateQuestSkill>
             PlaySkillAnimation(SingletonMonoBehaviour<StateQuestCharacter>.Instance.userCharacterModel2.skillId, SingletonMonoBehaviour<StateQuestCharacter>.Instance.masterCharacterModel2);
             DoSkill(2, SingletonMonoBehaviour<StateQuestCharacter>.Instance.userCharacterModel2);
             MasterSkillListModel.MasterSkillModel skillModel = SingletonMonoBehaviour<MasterSkillListModel>.Instance.Get(SingletonMonoBehaviour<StateQuestCharacter>.Instance.userCharacterModel2.skillId);
-            skillCount2 = (skillModel.turn - SingletonMonoBehaviour<StateQuestCharacter>.Instance.userCharacterModel2.skillLevel);
-            SingletonMonoBehaviour<StateQuestCharacter>.Instance.skillCountLabel2.text = (skillModel.turn - SingletonMonoBehaviour<StateQuestCharacter>.Instance.userCharacterModel2.skillLevel).ToString();
+            skillCount2 = Mathf.Max(0, skillModel.turn - SingletonMonoBehaviour<StateQuestCharacter>.Instance.userCharacterModel2.skillLevel);
+            SingletonMonoBehaviour<StateQuestCharacter>.Instance.skillCountLabel2.text = skillCount2.ToString();
             StopSkillOKAnimation(2);
         }
         else if (skillCount2 == -1)
@@ -751,8 +751,8 @@ public class StateQuestSkill : SingletonMonoBehaviour<StateQuestSkill>
             PlaySkillAnimation(SingletonMonoBehaviour<StateQuestCharacter>.Instance.userCharacterModel3.skillId, SingletonMonoBehaviour<StateQuestCharacter>.Instance.masterCharacterModel3);
             DoSkill(3, SingletonMonoBehaviour<StateQuestCharacter>.Instance.userCharacterModel3);
             MasterSkillListModel.MasterSkillModel skillModel = SingletonMonoBehaviour<MasterSkillListModel>.Instance.Get(SingletonMonoBehaviour<StateQuestCharacter>.Instance.userCharacterModel3.skillId);
-            skillCount3 = (skillModel.turn - SingletonMonoBehaviour<StateQuestCharacter>.Instance.userCharacterModel3.skillLevel);
-            SingletonMonoBehaviour<StateQuestCharacter>.Instance.skillCountLabel3.text = (skillModel.turn - SingletonMonoBehaviour<StateQuestCharacter>.Instance.userCharacterModel3.skillLevel).ToString();
+            skillCount3 = Mathf.Max(0, skillModel.turn - SingletonMonoBehaviour<StateQuestCharacter>.Instance.userCharacterModel3.skillLevel);
+            SingletonMonoBehaviour<StateQuestCharacter>.Instance.skillCountLabel3.text = skillCount3.ToString();
             StopSkillOKAnimation(3);
         }
         else if (skillCount3 == -1)
@@ -800,8 +800,8 @@ public class StateQuestSkill : SingletonMonoBehaviour<StateQuestSkill>
             PlaySkillAnimation(SingletonMonoBehaviour<StateQuestCharacter>.Instance.userCharacterModel4.skillId, SingletonMonoBehaviour<StateQuestCharacter>.Instance.masterCharacterModel4);
             DoSkill(4, SingletonMonoBehaviour<StateQuestCharacter>.Instance.userCharacterModel4);
             MasterSkillListModel.MasterSkillModel skillModel = SingletonMonoBehaviour<MasterSkillListModel>.Instance.Get(SingletonMonoBehaviour<StateQuestCharacter>.Instance.userCharacterModel4.skillId);
-            skillCount4 = (skillModel.turn - SingletonMonoBehaviour<StateQuestCharacter>.Instance.userCharacterModel4.skillLevel);
-            SingletonMonoBehaviour<StateQuestCharacter>.Instance.skillCountLabel4.text = (skillModel.turn - SingletonMonoBehaviour<StateQuestCharacter>.Instance.userCharacterModel4.skillLevel).ToString();
+            skillCount4 = Mathf.Max(0, skillModel.turn - SingletonMonoBehaviour<StateQuestCharacter>.Instance.userCharacterModel4.skillLevel);
+            SingletonMonoBehaviour<StateQuestCharacter>.Instance.skillCountLabel4.text = skillCount4.ToString();
             StopSkillOKAnimation(4);
         }
         else if (skillCount4 == -1)
