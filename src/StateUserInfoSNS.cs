@@ -45,6 +45,14 @@ public class StateUserInfoSNS : SingletonMonoBehaviour<StateUserInfoSNS> {
 	// SNSにシェアする際の投稿メッセージ
 	private string postSNSMessage = string.Empty;
 
+	// プラグインのイベントに登録したコールバック
+	private System.Action<string> twitterLoginSucceeded;
+	private System.Action<string> twitterLoginFailed;
+	private System.Action<object> twitterRequestDidFinish;
+	private System.Action<string> twitterRequestDidFail;
+	private System.Action facebookPreLoginSucceeded;
+	private System.Action<Prime31.P31Error> facebookLoginFailed;
+
 	/// <summary>
 	/// facebooks the completion handler.
 	/// コールバックメソッド。成功時に結果を出力する処理。
@@ -69,6 +77,16 @@ public class StateUserInfoSNS : SingletonMonoBehaviour<StateUserInfoSNS> {
 		if (this != SingletonMonoBehaviour<StateUserInfoSNS>.Instance) {
 			return;
 		}
+	}
+
+	private void OnDestroy()
+	{
+		TwitterManager.loginSucceededEvent -= twitterLoginSucceeded;
+		TwitterManager.loginFailedEvent -= twitterLoginFailed;
+		TwitterManager.requestDidFinishEvent -= twitterRequestDidFinish;
+		TwitterManager.requestDidFailEvent -= twitterRequestDidFail;
+		FacebookManager.preLoginSucceededEvent -= facebookPreLoginSucceeded;
+		FacebookManager.loginFailedEvent -= facebookLoginFailed;
 	}
 
 	/// <summary>
@@ -193,7 +211,8 @@ public class StateUserInfoSNS : SingletonMonoBehaviour<StateUserInfoSNS> {
 		string pathToImage = Application.persistentDataPath + "/" + StateUserInfoSNS.SHARE_FILE_NAME;
 
 		// プラグイン利用のコールバックに使用
-		TwitterManager.loginSucceededEvent += delegate (string result) {
+		TwitterManager.loginSucceededEvent -= twitterLoginSucceeded;
+		twitterLoginSucceeded = delegate (string result) {
 			// 画像ファイルの存在確認
 			if (!File.Exists(pathToImage)) {
 				// 画像なしで引数指定メソッドを起動
@@ -207,7 +226,8 @@ public class StateUserInfoSNS : SingletonMonoBehaviour<StateUserInfoSNS> {
 		};
 
 		// プラグイン利用のコールバックに使用
-		TwitterManager.loginFailedEvent += delegate (string result) {
+		TwitterManager.loginFailedEvent -= twitterLoginFailed;
+		twitterLoginFailed = delegate (string result) {
 			Instantiate(Resources.Load("UIDialog"));
 			SingletonMonoBehaviour<StateDialog>.Instance.message.text = "ログインに失敗したよ\n端末のTwitter設定を確認してね";
 			SingletonMonoBehaviour<StateDialog>.Instance.callback = delegate() {
@@ -216,7 +236,8 @@ public class StateUserInfoSNS : SingletonMonoBehaviour<StateUserInfoSNS> {
 		};
 
 		// プラグイン利用のコールバックに使用
-		TwitterManager.requestDidFinishEvent += delegate(object result) {
+		TwitterManager.requestDidFinishEvent -= twitterRequestDidFinish;
+		twitterRequestDidFinish = delegate(object result) {
 			// ツイート成功時、画像ファイルを削除する
 			if(File.Exists(pathToImage))
 			{
@@ -233,7 +254,8 @@ public class StateUserInfoSNS : SingletonMonoBehaviour<StateUserInfoSNS> {
 		};
 
 		// プラグイン利用のコールバックに使用
-		TwitterManager.requestDidFailEvent += delegate (string result) {
+		TwitterManager.requestDidFailEvent -= twitterRequestDidFail;
+		twitterRequestDidFail = delegate (string result) {
 			// The error dialog is skipped while a reward dialog exists.
 			if(StateDialogGet.Instance == null)
 			{
@@ -246,6 +268,10 @@ public class StateUserInfoSNS : SingletonMonoBehaviour<StateUserInfoSNS> {
 		};
 
 
+		TwitterManager.loginSucceededEvent += twitterLoginSucceeded;
+		TwitterManager.loginFailedEvent += twitterLoginFailed;
+		TwitterManager.requestDidFinishEvent += twitterRequestDidFinish;
+		TwitterManager.requestDidFailEvent += twitterRequestDidFail;
 		TwitterAndroid.showLoginDialog(false);
 	}
 
@@ -286,9 +312,20 @@ public class StateUserInfoSNS : SingletonMonoBehaviour<StateUserInfoSNS> {
 		byte[] screenShot = File.ReadAllBytes(pathToImage);
 		
 		// プラグイン利用のコールバックに使用
-		FacebookManager.preLoginSucceededEvent += delegate () {
+		FacebookManager.preLoginSucceededEvent -= facebookPreLoginSucceeded;
+		facebookPreLoginSucceeded = delegate () {
 			Prime31.Facebook.instance.postImage(screenShot, postSNSMessage, delegate(string text, object completionHandler)
 			                                    {
+				if(text != null)
+				{
+					SingletonMonoBehaviour<GameController>.Instance.setNowLoadingObject(false);
+					Instantiate(Resources.Load("UIDialog"));
+					SingletonMonoBehaviour<StateDialog>.Instance.message.text = "投稿に失敗したよ\nFacebookの設定を確認してね";
+					SingletonMonoBehaviour<StateDialog>.Instance.callback = delegate() {
+						onPress = false;
+					};
+					return;
+				}
 				// FaceBook投稿 成功時、画像ファイルの削除
 				if(File.Exists(pathToImage))
 				{
@@ -306,7 +343,8 @@ public class StateUserInfoSNS : SingletonMonoBehaviour<StateUserInfoSNS> {
 		};
 
 		// プラグイン利用のコールバックに使用
-		FacebookManager.loginFailedEvent += delegate (Prime31.P31Error error) {
+		FacebookManager.loginFailedEvent -= facebookLoginFailed;
+		facebookLoginFailed = delegate (Prime31.P31Error error) {
 			// The loading overlay is shown first, so each failure path has to hide it again.
 			SingletonMonoBehaviour<GameController>.Instance.setNowLoadingObject(false);
 			Instantiate(Resources.Load("UIDialog"));
@@ -316,6 +354,8 @@ public class StateUserInfoSNS : SingletonMonoBehaviour<StateUserInfoSNS> {
 			};
 		};
 
+		FacebookManager.preLoginSucceededEvent += facebookPreLoginSucceeded;
+		FacebookManager.loginFailedEvent += facebookLoginFailed;
 		string[] permissions = {"publish_actions"};
 		FacebookAndroid.loginWithPublishPermissions(permissions);
 	}
