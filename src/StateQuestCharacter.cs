@@ -155,7 +155,7 @@ public class StateQuestCharacter : SingletonMonoBehaviour<StateQuestCharacter>
 			MasterSkillListModel.MasterSkillModel masterSkillModel = SingletonMonoBehaviour<MasterSkillListModel>.Instance.Get(userCharacterModel1.skillId);
 			// The countdown shortens by skill level; a skill with turn 5 at level 2 starts at 3. A
 			// skillId of 0 means no skill, and -1 marks such a slot.
-			SingletonMonoBehaviour<StateQuestSkill>.Instance.skillCount1 = masterSkillModel.turn - userCharacterModel1.skillLevel;
+			SingletonMonoBehaviour<StateQuestSkill>.Instance.skillCount1 = Mathf.Max(0, masterSkillModel.turn - userCharacterModel1.skillLevel);
 			skillCountLabel1.text = SingletonMonoBehaviour<StateQuestSkill>.Instance.skillCount1.ToString();
 			// Under a combo challenge, skills of type 2 have their label replaced, while the
 			// countdown itself is still stored.
@@ -177,7 +177,7 @@ public class StateQuestCharacter : SingletonMonoBehaviour<StateQuestCharacter>
 
 		if (userCharacterModel2.skillId != 0) {
 			MasterSkillListModel.MasterSkillModel masterSkillModel = SingletonMonoBehaviour<MasterSkillListModel>.Instance.Get(userCharacterModel2.skillId);
-			SingletonMonoBehaviour<StateQuestSkill>.Instance.skillCount2 = masterSkillModel.turn - userCharacterModel2.skillLevel;
+			SingletonMonoBehaviour<StateQuestSkill>.Instance.skillCount2 = Mathf.Max(0, masterSkillModel.turn - userCharacterModel2.skillLevel);
 			skillCountLabel2.text = SingletonMonoBehaviour<StateQuestSkill>.Instance.skillCount2.ToString();
 			if (SingletonMonoBehaviour<MasterComboChallengeListModel>.Instance.stockMasterComboChallengeModel.comboChallengeId != 0 && masterSkillModel.skillType == 2) {
 				skillCountLabel2.text = "禁止";
@@ -197,7 +197,7 @@ public class StateQuestCharacter : SingletonMonoBehaviour<StateQuestCharacter>
 
 		if (userCharacterModel3.skillId != 0) {
 			MasterSkillListModel.MasterSkillModel masterSkillModel = SingletonMonoBehaviour<MasterSkillListModel>.Instance.Get(userCharacterModel3.skillId);
-			SingletonMonoBehaviour<StateQuestSkill>.Instance.skillCount3 = masterSkillModel.turn - userCharacterModel3.skillLevel;
+			SingletonMonoBehaviour<StateQuestSkill>.Instance.skillCount3 = Mathf.Max(0, masterSkillModel.turn - userCharacterModel3.skillLevel);
 			skillCountLabel3.text = SingletonMonoBehaviour<StateQuestSkill>.Instance.skillCount3.ToString();
 			if (SingletonMonoBehaviour<MasterComboChallengeListModel>.Instance.stockMasterComboChallengeModel.comboChallengeId != 0 && masterSkillModel.skillType == 2) {
 				skillCountLabel3.text = "禁止";
@@ -217,7 +217,7 @@ public class StateQuestCharacter : SingletonMonoBehaviour<StateQuestCharacter>
 
 		if (userCharacterModel4.skillId != 0) {
 			MasterSkillListModel.MasterSkillModel masterSkillModel = SingletonMonoBehaviour<MasterSkillListModel>.Instance.Get(userCharacterModel4.skillId);
-			SingletonMonoBehaviour<StateQuestSkill>.Instance.skillCount4 = masterSkillModel.turn - userCharacterModel4.skillLevel;
+			SingletonMonoBehaviour<StateQuestSkill>.Instance.skillCount4 = Mathf.Max(0, masterSkillModel.turn - userCharacterModel4.skillLevel);
 			skillCountLabel4.text = SingletonMonoBehaviour<StateQuestSkill>.Instance.skillCount4.ToString();
 			if (SingletonMonoBehaviour<MasterComboChallengeListModel>.Instance.stockMasterComboChallengeModel.comboChallengeId != 0 && masterSkillModel.skillType == 2) {
 				skillCountLabel4.text = "禁止";
