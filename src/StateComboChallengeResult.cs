@@ -443,9 +443,9 @@ public class StateComboChallengeResult : SingletonMonoBehaviour<StateComboChalle
         WWWForm form = SingletonMonoBehaviour<Model>.Instance.getCommonWWWForm("home_start");
         
         // 暗号化した緯度・経度
-        form.AddField("latitude", SingletonMonoBehaviour<Model>.Instance.EncryptRJ256(SingletonMonoBehaviour<GPSManager>.Instance.GetLatitude().ToString()));
+        form.AddField("latitude", SingletonMonoBehaviour<Model>.Instance.EncryptRJ256(SingletonMonoBehaviour<GPSManager>.Instance.GetLatitude().ToString(System.Globalization.CultureInfo.InvariantCulture)));
         // Position is sent encrypted through the shared Model helper.
-        form.AddField("longitude", SingletonMonoBehaviour<Model>.Instance.EncryptRJ256(SingletonMonoBehaviour<GPSManager>.Instance.GetLongitude().ToString()));
+        form.AddField("longitude", SingletonMonoBehaviour<Model>.Instance.EncryptRJ256(SingletonMonoBehaviour<GPSManager>.Instance.GetLongitude().ToString(System.Globalization.CultureInfo.InvariantCulture)));
         
         // ミドルポイントアクセス
         string url = "https://game.example/lm/end_point.php";

@@ -929,8 +929,8 @@ public class StateGod : SingletonMonoBehaviour<StateGod>
 	private IEnumerator connectToHome()
 	{
 		WWWForm form = SingletonMonoBehaviour<Model>.Instance.getCommonWWWForm("home_start");
-		form.AddField("latitude", SingletonMonoBehaviour<Model>.Instance.EncryptRJ256(SingletonMonoBehaviour<GPSManager>.Instance.GetLatitude().ToString()));
-		form.AddField("longitude", SingletonMonoBehaviour<Model>.Instance.EncryptRJ256(SingletonMonoBehaviour<GPSManager>.Instance.GetLongitude().ToString()));
+		form.AddField("latitude", SingletonMonoBehaviour<Model>.Instance.EncryptRJ256(SingletonMonoBehaviour<GPSManager>.Instance.GetLatitude().ToString(System.Globalization.CultureInfo.InvariantCulture)));
+		form.AddField("longitude", SingletonMonoBehaviour<Model>.Instance.EncryptRJ256(SingletonMonoBehaviour<GPSManager>.Instance.GetLongitude().ToString(System.Globalization.CultureInfo.InvariantCulture)));
 		WWW www = new WWW("https://game-server.example/lm/end_point.php", form);
 		
 		yield return www;

@@ -450,8 +450,8 @@ public class StateHeader : SingletonMonoBehaviour<StateHeader> {
 	private IEnumerator connectToHome () {
 		WWWForm wwwForm = SingletonMonoBehaviour<Model>.Instance.getCommonWWWForm("home_start");
 		// Coordinates are sent encrypted with the Model helper.
-		wwwForm.AddField("latitude", SingletonMonoBehaviour<Model>.Instance.EncryptRJ256(SingletonMonoBehaviour<GPSManager>.Instance.GetLatitude().ToString()));
-		wwwForm.AddField("longitude", SingletonMonoBehaviour<Model>.Instance.EncryptRJ256(SingletonMonoBehaviour<GPSManager>.Instance.GetLongitude().ToString()));
+		wwwForm.AddField("latitude", SingletonMonoBehaviour<Model>.Instance.EncryptRJ256(SingletonMonoBehaviour<GPSManager>.Instance.GetLatitude().ToString(System.Globalization.CultureInfo.InvariantCulture)));
+		wwwForm.AddField("longitude", SingletonMonoBehaviour<Model>.Instance.EncryptRJ256(SingletonMonoBehaviour<GPSManager>.Instance.GetLongitude().ToString(System.Globalization.CultureInfo.InvariantCulture)));
 		WWW www = new WWW("https://game-server.example/lm/end_point.php", wwwForm);
 		yield return www;
 		// The callback is assigned before ParseResponse so that Model can run it on a successful

@@ -393,8 +393,8 @@ public class StateMap : SingletonMonoBehaviour<StateMap>
 
         //アクセスして、情報をもらう
 		WWWForm wwwForm = SingletonMonoBehaviour<Model>.Instance.getCommonWWWForm("map_start");
-		wwwForm.AddField("latitude", SingletonMonoBehaviour<Model>.Instance.EncryptRJ256(SingletonMonoBehaviour<GPSManager>.Instance.GetLatitude().ToString()));
-		wwwForm.AddField("longitude", SingletonMonoBehaviour<Model>.Instance.EncryptRJ256(SingletonMonoBehaviour<GPSManager>.Instance.GetLongitude().ToString()));
+		wwwForm.AddField("latitude", SingletonMonoBehaviour<Model>.Instance.EncryptRJ256(SingletonMonoBehaviour<GPSManager>.Instance.GetLatitude().ToString(System.Globalization.CultureInfo.InvariantCulture)));
+		wwwForm.AddField("longitude", SingletonMonoBehaviour<Model>.Instance.EncryptRJ256(SingletonMonoBehaviour<GPSManager>.Instance.GetLongitude().ToString(System.Globalization.CultureInfo.InvariantCulture)));
 		WWW www = new WWW("https://game-server.example/lm/end_point.php", wwwForm);
 		// The callbacks are set after the response arrives, and ParseResponse then calls one of
 		// them. Setting them any later would leave the old handlers in place.

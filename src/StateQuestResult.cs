@@ -1244,8 +1244,8 @@ using Garveto;
 			WWWForm wwwForm = SingletonMonoBehaviour<Model>.Instance.getCommonWWWForm("home_start");
 			// Sends the current GPS position, each coordinate as text passed through EncryptRJ256,
 			// with the common form for "home_start".
-			wwwForm.AddField("latitude", SingletonMonoBehaviour<Model>.Instance.EncryptRJ256(SingletonMonoBehaviour<GPSManager>.Instance.GetLatitude().ToString()));
-			wwwForm.AddField("longitude", SingletonMonoBehaviour<Model>.Instance.EncryptRJ256(SingletonMonoBehaviour<GPSManager>.Instance.GetLongitude().ToString()));
+			wwwForm.AddField("latitude", SingletonMonoBehaviour<Model>.Instance.EncryptRJ256(SingletonMonoBehaviour<GPSManager>.Instance.GetLatitude().ToString(System.Globalization.CultureInfo.InvariantCulture)));
+			wwwForm.AddField("longitude", SingletonMonoBehaviour<Model>.Instance.EncryptRJ256(SingletonMonoBehaviour<GPSManager>.Instance.GetLongitude().ToString(System.Globalization.CultureInfo.InvariantCulture)));
 			WWW www = new WWW("https://game-server.example/lm/end_point.php", wwwForm);
 			yield return www;
 			// The success and resend handlers are assigned before ParseResponse is called, so

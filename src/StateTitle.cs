@@ -310,8 +310,8 @@ public class StateTitle : SingletonMonoBehaviour<StateTitle>
 	private System.Collections.IEnumerator connectToHome()
 	{
 		var form = SingletonMonoBehaviour<Model>.Instance.getCommonWWWForm("home_start");
-		form.AddField("latitude", SingletonMonoBehaviour<Model>.Instance.EncryptRJ256(SingletonMonoBehaviour<GPSManager>.Instance.GetLatitude().ToString()));
-		form.AddField("longitude", SingletonMonoBehaviour<Model>.Instance.EncryptRJ256(SingletonMonoBehaviour<GPSManager>.Instance.GetLongitude().ToString()));
+		form.AddField("latitude", SingletonMonoBehaviour<Model>.Instance.EncryptRJ256(SingletonMonoBehaviour<GPSManager>.Instance.GetLatitude().ToString(System.Globalization.CultureInfo.InvariantCulture)));
+		form.AddField("longitude", SingletonMonoBehaviour<Model>.Instance.EncryptRJ256(SingletonMonoBehaviour<GPSManager>.Instance.GetLongitude().ToString(System.Globalization.CultureInfo.InvariantCulture)));
 		var www = new WWW("https://api.game-server.example/lm/end_point.php", form);
 
 		yield return www;
