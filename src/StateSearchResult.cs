@@ -161,6 +161,14 @@ public class StateSearchResult : SingletonMonoBehaviour<StateSearchResult>
 
 	private string postSNSMessage = string.Empty;
 
+	// プラグインのイベントに登録したコールバック
+	private System.Action<string> twitterLoginSucceeded;
+	private System.Action<string> twitterLoginFailed;
+	private System.Action<object> twitterRequestDidFinish;
+	private System.Action<string> twitterRequestDidFail;
+	private System.Action facebookPreLoginSucceeded;
+	private System.Action<P31Error> facebookLoginFailed;
+
 	/// <summary>
 	/// Only the first instance survives and persists across scene loads. Any later copy removes
 	/// itself.
@@ -617,7 +625,8 @@ public class StateSearchResult : SingletonMonoBehaviour<StateSearchResult>
 
 		string pathToImage = Application.persistentDataPath + "/" + SHARE_FILE_NAME;
 
-		TwitterManager.loginSucceededEvent += (result) =>
+		TwitterManager.loginSucceededEvent -= twitterLoginSucceeded;
+		twitterLoginSucceeded = (result) =>
 		{
 			// If the screenshot is missing, only the text is posted.
 			if(!File.Exists(pathToImage))
@@ -632,7 +641,8 @@ public class StateSearchResult : SingletonMonoBehaviour<StateSearchResult>
 			}
 		};
 
-		TwitterManager.loginFailedEvent += (result) =>
+		TwitterManager.loginFailedEvent -= twitterLoginFailed;
+		twitterLoginFailed = (result) =>
 		{
 			Instantiate(Resources.Load("UIDialog"));
 
@@ -643,7 +653,8 @@ public class StateSearchResult : SingletonMonoBehaviour<StateSearchResult>
 			};
 		};
 
-		TwitterManager.requestDidFinishEvent += (result) =>
+		TwitterManager.requestDidFinishEvent -= twitterRequestDidFinish;
+		twitterRequestDidFinish = (result) =>
 		{
 			// Deletes the shared screenshot after the post succeeds, then reports the share to the
 			// server.
@@ -663,7 +674,8 @@ public class StateSearchResult : SingletonMonoBehaviour<StateSearchResult>
 			}
 		};
 
-		TwitterManager.requestDidFailEvent += (result) =>
+		TwitterManager.requestDidFailEvent -= twitterRequestDidFail;
+		twitterRequestDidFail = (result) =>
 		{
 			// No failure dialog is shown if the skill-change dialog is already open.
 			if(null == SingletonMonoBehaviour<StateDialogSkillChange>.Instance)
@@ -677,6 +689,10 @@ public class StateSearchResult : SingletonMonoBehaviour<StateSearchResult>
 			}
 		};
 
+		TwitterManager.loginSucceededEvent += twitterLoginSucceeded;
+		TwitterManager.loginFailedEvent += twitterLoginFailed;
+		TwitterManager.requestDidFinishEvent += twitterRequestDidFinish;
+		TwitterManager.requestDidFailEvent += twitterRequestDidFail;
 		TwitterAndroid.showLoginDialog(false);
 	}
 
@@ -718,8 +734,19 @@ public class StateSearchResult : SingletonMonoBehaviour<StateSearchResult>
 
 		// The image bytes are read once, before login, and the same array is posted after login
 		// succeeds.
-		FacebookManager.preLoginSucceededEvent += delegate() {
+		FacebookManager.preLoginSucceededEvent -= facebookPreLoginSucceeded;
+		facebookPreLoginSucceeded = delegate() {
 			Facebook.instance.postImage( screenShot, this.postSNSMessage, delegate( string text, object completionHandler ) {
+				if(text != null)
+				{
+					SingletonMonoBehaviour<GameController>.Instance.setNowLoadingObject(false);
+					Instantiate(Resources.Load("UIDialog"));
+					SingletonMonoBehaviour<StateDialog>.Instance.message.text = "投稿に失敗したよ\nFacebookの設定を確認してね";
+					SingletonMonoBehaviour<StateDialog>.Instance.callback = delegate() {
+						this.onPressShare = false;
+					};
+					return;
+				}
 				// 画像を削除
 				if(true == File.Exists(pathToImage))
 				{
@@ -738,7 +765,8 @@ public class StateSearchResult : SingletonMonoBehaviour<StateSearchResult>
 			} );
 		};
 
-		FacebookManager.loginFailedEvent += delegate(P31Error error) {
+		FacebookManager.loginFailedEvent -= facebookLoginFailed;
+		facebookLoginFailed = delegate(P31Error error) {
 			// Hides the loading overlay shown above, so the failure dialog can be seen. Closing
 			// the dialog allows another share attempt.
 			SingletonMonoBehaviour<GameController>.Instance.setNowLoadingObject(false);
@@ -750,6 +778,8 @@ public class StateSearchResult : SingletonMonoBehaviour<StateSearchResult>
 				this.onPressShare = false;
 			};
 		};
+		FacebookManager.preLoginSucceededEvent += facebookPreLoginSucceeded;
+		FacebookManager.loginFailedEvent += facebookLoginFailed;
 		string[] permissions = new string[1] { "publish_actions" };
 		FacebookAndroid.loginWithPublishPermissions( permissions );
 	}
@@ -823,6 +853,12 @@ public class StateSearchResult : SingletonMonoBehaviour<StateSearchResult>
 		// Frees assets no longer referenced, such as the downloaded character atlases, when this
 		// screen is destroyed.
 		Resources.UnloadUnusedAssets ();
+		TwitterManager.loginSucceededEvent -= twitterLoginSucceeded;
+		TwitterManager.loginFailedEvent -= twitterLoginFailed;
+		TwitterManager.requestDidFinishEvent -= twitterRequestDidFinish;
+		TwitterManager.requestDidFailEvent -= twitterRequestDidFail;
+		FacebookManager.preLoginSucceededEvent -= facebookPreLoginSucceeded;
+		FacebookManager.loginFailedEvent -= facebookLoginFailed;
 	}
 
 	public enum SubState {
