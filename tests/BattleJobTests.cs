@@ -113,6 +113,10 @@ public class BattleJobTests
 			Assert.StartsWith("state: Map", screen);
 			Assert.Equal(1, game.Calls().Count(c => c == "quest_ad_save"));
 			Assert.DoesNotContain("quest_continue_save", game.Calls());
+
+			// Another day's quest (quest_start names no video watched): a new video was loaded.
+			FromMap(game);
+			Assert.Contains("StateDialogYesNo.message: 1日1回まで！", Defeat(game));
 		}
 	}
 
@@ -364,7 +368,13 @@ public class BattleJobTests
 	static string ToBattle(GameRun game)
 	{
 		game.ToHome();
-		game.Do("send StateHome.MapPressEvent", "wait 5", "send MapCharacter.OnMapCharacterPressEvent", "wait 1",
+		game.Do("send StateHome.MapPressEvent", "wait 5");
+		return FromMap(game);
+	}
+
+	static string FromMap(GameRun game)
+	{
+		game.Do("send MapCharacter.OnMapCharacterPressEvent", "wait 1",
 			"send StateQuestConfirm.OkButtonEvent", "send StateQuestConfirmDeck.OkButtonEvent", "wait 1", "send StateQuestConfirmDeck.destroy", "wait 3");
 		return Until(game, QuestState.MyTurn);
 	}
