@@ -112,6 +112,20 @@ public class MapJobTests
 		}
 	}
 
+	// South of the equator and west of Greenwich, the device's position is the player's, not the
+	// default one.
+	[Fact]
+	public void NegativeCoordinatesAreThePlayersPosition()
+	{
+		using (var game = new GameRun("-22.9068,-43.1729"))
+		{
+			ToMap(game);
+			GameServer.Request mapStart = game.Server.Requests.Last(r => r.EndPoint == "map_start");
+			Assert.Equal("-22.9068", mapStart.Fields["latitude"]);
+			Assert.Equal("-43.1729", mapStart.Fields["longitude"]);
+		}
+	}
+
 	// J16: a near character opens its quest; the player picks team 2 and goes; quest_start
 	// starts the quest.
 	[Fact]
@@ -367,7 +381,9 @@ public class MapJobTests
 			Assert.Contains("StateMap.subspeciesRemainTimeLabel: 00 : 00 : 00", screen);
 			Assert.Contains("StateDialog.message: キャラがいなくなってしまったよ\\nマップを読み込み直してね！", screen);
 
-			game.Do("send StateDialog.OkButtonEvent", "send StateDialog.destroy", "send StateQuestConfirmDeck.BackButtonEvent", "send StateQuestConfirmDeck.destroy");
+			screen = game.Do("send StateDialog.OkButtonEvent", "send StateDialog.destroy", "wait 1", "screen");
+			Assert.DoesNotContain("StateQuestConfirm", screen);
+			Assert.True(StateMap.Instance.isTappable);
 			game.Do("send StateFooter.HomeButtonEvent", "wait 5");
 			Assert.DoesNotContain(Characters(), c => c.IsSubspecies);
 		}
