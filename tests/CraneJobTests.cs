@@ -175,8 +175,7 @@ public class CraneJobTests
 			game.Do("send StateSearch.UpperButtonEvent", "wait 2", "send StateSearch.CraneAnimationEndEvent", "wait 4",
 				"send StateSearchResult.PressEvent", "send StateSearchResult.SkillChangeCenter", "send StateSearchResult.TwitterPressEvent", "wait 1");
 			string[] shared = game.Server.Requests.Where(r => r.EndPoint == "search_share").Select(r => r.Fields["stock_id"]).ToArray();
-			Assert.Equal("10", shared.Last());
-			Assert.Equal(new[] { "9" }, shared.Where(stock => stock != "10").ToArray());
+			Assert.Equal(new[] { "9", "10" }, shared);
 		}
 	}
 
