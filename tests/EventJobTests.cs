@@ -259,6 +259,26 @@ public class EventJobTests
 		}
 	}
 
+	// A run with no start position recorded (GPS off): the balloon still plays, so the result can
+	// go on to the distance.
+	[Fact]
+	public void ComboChallengeResultWithoutAStartPositionGoesOn()
+	{
+		using (var game = new GameRun())
+		{
+			JObject save = JObject.Parse(File.ReadAllText(Path.Combine(game.ServerData, "quest_save.json")));
+			save["user_combo_challenge_stock"]["start_latitude"] = 0;
+			game.Reply("quest_save", save.ToString());
+			ToComboChallenge(game);
+			game.Do("send StateComboChallenge.ComboChallengeButtonEvent", "wait 3", "send StateQuestConfirm.OkButtonEvent", "wait 3",
+				"send StateQuestConfirmDeck.OkButtonEvent", "wait 5");
+			BattleJobTests.Fight(game);
+			BattleJobTests.Pass(game, 3);
+			game.Do("wait 3");
+			Assert.Contains("BaloonAnimation", StateComboChallengeResult.Instance.animations.Played);
+		}
+	}
+
 	// No event in schedule: the event menu says when to come back, and nothing is asked of the
 	// server; an event not yet open counts as none, as does one already closed.
 	[Fact]
