@@ -237,6 +237,11 @@ public class ShopEtcJobTests
 			Assert.Contains("StateDialog.message: 予期せぬエラーが発生しました\\nタイトルに戻ります", screen);
 			Assert.Equal("5", game.Server.Requests.Last().Fields["transfer_version"]);
 			Assert.StartsWith("state: Title", game.Do("send StateDialog.OkButtonEvent", "wait 1", "screen"));
+
+			// A page that is not JSON at all (a proxy's) is one too.
+			game.Reply("home_start", "502 Bad Gateway");
+			screen = game.Do("send StateTitle.StartPressEvent", "wait 8", "screen");
+			Assert.Contains("StateDialog.message: 予期せぬエラーが発生しました\\nタイトルに戻ります", screen);
 		}
 	}
 }
