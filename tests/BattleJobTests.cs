@@ -272,15 +272,21 @@ public class BattleJobTests
 	}
 
 	// Skills: one still charging tells the turns left, a character with none says so (a charged one
-	// fires in PlayerWinsTheBattle).
+	// fires in PlayerWinsTheBattle); one whose level is past its turns (4 turns, level 5) is ready
+	// at once and again after it fires.
 	[Fact]
 	public void SkillsFireOnlyWhenCharged()
 	{
 		using (var game = new GameRun())
 		{
-			Team(game, character => { if ((int)character["stock_id"] == 4) character["skill_id"] = 0; });
+			Team(game, character =>
+			{
+				if ((int)character["stock_id"] == 4) character["skill_id"] = 0;
+				if ((int)character["stock_id"] == 3) character["skill_level"] = 5;
+			});
 			string screen = ToBattle(game);
 			Assert.Contains("StateQuestCharacter.skillCountLabel4: -", screen);
+			Assert.Contains("StateQuestCharacter.skillCountLabel3: 0", screen);
 			screen = game.Do("send StateQuestSkill.OnCharacter2Press", "screen");
 			Assert.Contains("StateDialogSkill.messageLabel: スキル発動まであと2ターン", screen);
 			Assert.Contains("StateDialogSkill.skillNameLabel: みずのながれ", screen);
@@ -289,6 +295,9 @@ public class BattleJobTests
 			screen = game.Do("send StateDialog.OkButtonEvent", "send StateDialog.destroy", "send StateQuestSkill.OnCharacter1Press", "screen");
 			Assert.Contains("StateDialogSkill.messageLabel: スキル発動まであと2ターン", screen);
 			Assert.DoesNotContain("skillAnimationLabel", screen);
+			screen = game.Do("send StateDialogSkill.OkButtonEvent", "send StateDialogSkill.destroy", "send StateQuestSkill.OnCharacter3Press", "screen");
+			Assert.Contains("StateQuestCharacter.skillCountLabel3: 0", screen);
+			Assert.DoesNotContain("StateDialog.message", screen);
 		}
 	}
 
