@@ -26,6 +26,11 @@ public class StateDialogCharacterEvolveResult : SingletonMonoBehaviour<StateDial
     public delegate void Callback();
     public Callback callback = null;
 
+    //==============================
+    // bool
+    //==============================
+    bool isPress = false;       // 選択っぱなし禁止
+
     // Use this for initialization
     public void Awake() {
         if (this != Instance) {
@@ -60,6 +65,8 @@ public class StateDialogCharacterEvolveResult : SingletonMonoBehaviour<StateDial
     }
 
     public void OkButtonEvent() {
+        if (isPress) { return; }
+        isPress = true;
         if (callback != null) {
             callback();
         }

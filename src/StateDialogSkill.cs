@@ -50,6 +50,11 @@ public class StateDialogSkill : SingletonMonoBehaviour<StateDialogSkill> {
     public Callback callback;
     
     //==============================================================================
+    // 変数(Private)
+    //==============================================================================
+    bool isPress = false;       // 選択っぱなし禁止
+    
+    //==============================================================================
     // メソッド(Public)
     //==============================================================================
     /// <summary>
@@ -97,10 +102,11 @@ public class StateDialogSkill : SingletonMonoBehaviour<StateDialogSkill> {
     //==============================================================================
     // OKボタン押下イベント
     public void OkButtonEvent() {
+        // Ignores repeat presses, so the callback and the close animation run only once.
+        if (isPress) { return; }
+        isPress = true;
         // 押下時、コールバック生存確認
         if (callback != null) {
-            // There is no press guard here, so each tap runs the callback and restarts the close
-            // animation.
             callback();
         }
         

@@ -52,6 +52,11 @@ public class StateDialogSkillChange : SingletonMonoBehaviour<StateDialogSkillCha
     public Callback callback;
     
     //==============================================================================
+    // 変数(Private)
+    //==============================================================================
+    bool isPress = false;       // 選択っぱなし禁止
+    
+    //==============================================================================
     // メソッド(Public)
     //==============================================================================
     /// <summary>
@@ -97,9 +102,11 @@ public class StateDialogSkillChange : SingletonMonoBehaviour<StateDialogSkillCha
     //==============================================================================
     // OKボタン押下イベント
     public void OkButtonEvent() {
+        // Ignores repeat presses, so the callback and the close animation run only once.
+        if (isPress) { return; }
+        isPress = true;
         // 押下時、コールバック生存確認
         if (callback != null) {
-            // There is no press guard, so repeated taps call the callback again.
             callback();
         }
         

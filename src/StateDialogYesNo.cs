@@ -32,6 +32,11 @@ public class StateDialogYesNo : SingletonMonoBehaviour<StateDialogYesNo> {
     public Callback noCallback;
 
     //==============================================================================
+    // 変数(Private)
+    //==============================================================================
+    bool isPress = false;       // 選択っぱなし禁止
+
+    //==============================================================================
     // メソッド(Public)
     //==============================================================================
     /// <summary>
@@ -65,9 +70,11 @@ public class StateDialogYesNo : SingletonMonoBehaviour<StateDialogYesNo> {
     //==============================================================================
     // OKボタン押下イベント
     public void OkButtonEvent() {
+        // Ignores repeat presses, so the callback and the close animation run only once.
+        if (isPress) { return; }
+        isPress = true;
         if (yesCallback != null) {
-            // The yes callback runs before the sound and the close animation. There is no press
-            // guard, so repeated taps repeat it.
+            // The yes callback runs before the sound and the close animation.
             yesCallback();
         }
         SingletonMonoBehaviour<SoundManager>.Instance.PlaySoundEffect("decide");
@@ -78,6 +85,9 @@ public class StateDialogYesNo : SingletonMonoBehaviour<StateDialogYesNo> {
     
     // ダーク(二つボタン)押下イベント
     public void CancelButtonEvent() {
+        // Ignores repeat presses, so the callback and the close animation run only once.
+        if (isPress) { return; }
+        isPress = true;
         if (noCallback != null) {
             // The no callback runs before the close animation.
             noCallback();

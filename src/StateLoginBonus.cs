@@ -122,6 +122,8 @@ public class StateLoginBonus : SingletonMonoBehaviour<StateLoginBonus> {
 	public Callback callback;
 	public delegate void Callback();
 
+	private bool isPress = false;
+
 	public void Awake() {
 		// Only the registered singleton instance survives; a second popup destroys itself in
 		// Awake, before Start can populate it.
@@ -336,6 +338,10 @@ public class StateLoginBonus : SingletonMonoBehaviour<StateLoginBonus> {
 	/// callback runs while the popup is still visible.
 	/// </summary>
 	public void TouchEvent() {
+		if (this.isPress) {
+			return;
+		}
+		this.isPress = true;
 		SingletonMonoBehaviour<SoundManager>.Instance.PlaySoundEffect("popup_end");
 		if (callback != null) {
 			callback();
