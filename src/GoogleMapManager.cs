@@ -38,10 +38,10 @@ public class GoogleMapManager : SingletonMonoBehaviour<GoogleMapManager>
         noMapCount = 0;
         string url = decideGoogleMapURL (map_type, pitch);
         // If action is null the image is still downloaded, but no one receives it.
-        StartCoroutine (DownloadMap (url, map_type, action));
+        StartCoroutine (DownloadMap (url, map_type, action, pitch));
     }
 
-    IEnumerator DownloadMap(string url, MapType map_type, Action<Texture> action = null)
+    IEnumerator DownloadMap(string url, MapType map_type, Action<Texture> action = null, float pitch = -15.0f)
     {
         WWW downloadImg = new WWW(url);
 
@@ -53,7 +53,7 @@ public class GoogleMapManager : SingletonMonoBehaviour<GoogleMapManager>
             UnityEngine.Object.Instantiate(Resources.Load("UIDialog"));
             SingletonMonoBehaviour<StateDialog>.Instance.message.text = "通信に失敗したよ\nもう一度通信するね";
             SingletonMonoBehaviour<StateDialog>.Instance.callback = delegate (){
-                StartCoroutine(DownloadMap(url, map_type, action));
+                StartCoroutine(DownloadMap(url, map_type, action, pitch));
             };
         }
         else if (downloadImg.size < 10000 && noMapCount < 5)
@@ -61,9 +61,9 @@ public class GoogleMapManager : SingletonMonoBehaviour<GoogleMapManager>
             // サイズが小さいのは取得出来ていないので再取得する
             noMapCount++;
             // Building the URL again after noMapCount is raised rounds the coordinates more
-            // coarsely; pitch is not passed, so the default -15 is used.
-            string newUrl = decideGoogleMapURL (map_type);
-            StartCoroutine (DownloadMap (newUrl, map_type, action));
+            // coarsely; the pitch stays the one SetGoogleMap was given.
+            string newUrl = decideGoogleMapURL (map_type, pitch);
+            StartCoroutine (DownloadMap (newUrl, map_type, action, pitch));
         }
         else
         {
@@ -91,9 +91,9 @@ public class GoogleMapManager : SingletonMonoBehaviour<GoogleMapManager>
             }
         }
 
-        // Checked after the street-view override, so a zero or negative point stored for the
-        // tutorial is also replaced by the default.
-        if (lat <= 0 || lng <= 0)
+        // Checked after the street-view override, so a zero point stored for the tutorial is also
+        // replaced by the default. Only 0 means no fix: a negative value is a real position.
+        if (lat == 0 || lng == 0)
         {
             lat = SingletonMonoBehaviour<GPSManager>.Instance.defaultLatitude;
             lng = SingletonMonoBehaviour<GPSManager>.Instance.defaultLongitude;

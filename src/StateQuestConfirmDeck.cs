@@ -840,9 +840,9 @@ public class StateQuestConfirmDeck : SingletonMonoBehaviour<StateQuestConfirmDec
 			return;
 		}
 		
-		// A coordinate is compared only when the device reading is positive. A zero reading,
-		// meaning no fix, or a negative value skips that axis.
-		if (0 < SingletonMonoBehaviour<GPSManager>.Instance.Location.latitude)
+		// A coordinate is compared only when the device has a reading. A zero reading, meaning no
+		// fix, skips that axis.
+		if (0 != SingletonMonoBehaviour<GPSManager>.Instance.Location.latitude)
 		{
 			// The allowed gap is 0.1 degree per axis between the location's master coordinate and
 			// the device. For example, 35.00 against 35.12 fails and closes the app.
@@ -858,7 +858,7 @@ public class StateQuestConfirmDeck : SingletonMonoBehaviour<StateQuestConfirmDec
 			}
 		}
 		
-		if (0 < SingletonMonoBehaviour<GPSManager>.Instance.Location.longitude)
+		if (0 != SingletonMonoBehaviour<GPSManager>.Instance.Location.longitude)
 		{
 			if (0.1 < Mathf.Abs((float)(SingletonMonoBehaviour<MasterLocationListModel>.Instance.GetStock().longitude - SingletonMonoBehaviour<GPSManager>.Instance.Location.longitude)))
 			{
