@@ -164,10 +164,16 @@ public class StateQuestAttack : SingletonMonoBehaviour<StateQuestAttack>
         if (enemy1FillAmountFlag == true)
         {
             // The gauge target is the share of HP still left: 1 − (max − current) / max. Example:
-            // max 1000 and hp 250 give 0.25. The gauge drains at 2 per second until it reaches the
-            // target. Knock-down starts only after the drain ends, so the bar empties before the
-            // enemy falls.
-            enemy1FillAmountAfter = 1f - (float)((float)SingletonMonoBehaviour<StateQuestEnemy>.Instance.masterEnemyModel1.hp - (float)SingletonMonoBehaviour<StateQuestEnemy>.Instance.enemyHp1) / (float)SingletonMonoBehaviour<StateQuestEnemy>.Instance.masterEnemyModel1.hp;
+            // max 1000 and hp 250 give 0.25. The max is the master hp, doubled in a subspecies
+            // quest as in StateQuestEnemy.PlusEnemyHP. The gauge drains at 2 per second until it
+            // reaches the target. Knock-down starts only after the drain ends, so the bar empties
+            // before the enemy falls.
+            int maxHp1 = SingletonMonoBehaviour<StateQuestEnemy>.Instance.masterEnemyModel1.hp;
+            if (SingletonMonoBehaviour<MasterQuestListModel>.Instance.IsSubspecies)
+            {
+                maxHp1 *= 2;
+            }
+            enemy1FillAmountAfter = 1f - (float)((float)maxHp1 - (float)SingletonMonoBehaviour<StateQuestEnemy>.Instance.enemyHp1) / (float)maxHp1;
             if (SingletonMonoBehaviour<StateQuestTutorial>.Instance.IsTutorial())
             {
                 enemy1FillAmountAfter = 0f;
@@ -328,14 +334,13 @@ public class StateQuestAttack : SingletonMonoBehaviour<StateQuestAttack>
                     }
                     if (attackModel.numberType1 == attackModel.characterType)
                     {
-                        // This adds 125% of the running total, so the value grows to about 2.25
-                        // times, not 1.25 times. Example: 150 + ceil(187.5) = 338, and a second
-                        // match gives 338 + 423 = 761.
-                        userAttack += Mathf.CeilToInt(userAttack * 1.25f);
+                        // Each match multiplies the running total by 1.25. Example: ceil(150 × 1.25)
+                        // = 188, and a second match gives ceil(188 × 1.25) = 235.
+                        userAttack = Mathf.CeilToInt(userAttack * 1.25f);
                     }
                     if (attackModel.numberType2 == attackModel.characterType)
                     {
-                        userAttack += Mathf.CeilToInt(userAttack * 1.25f);
+                        userAttack = Mathf.CeilToInt(userAttack * 1.25f);
                     }
 
                     // An attack that comes to zero, such as a heal-only tap, plays the attack
