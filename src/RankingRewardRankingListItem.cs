@@ -152,6 +152,11 @@ public class RankingRewardRankingListItem : MonoBehaviour
 
     private Vector3 position;
 
+    /// <summary>
+    /// Whether each of slots 1 to 4 holds a search ticket reward. Set in setRewards.
+    /// </summary>
+    private bool[] searchTicketSlots = new bool[4];
+
     private void Start()
     {
         // The suffix follows rankingUnder alone, so a range such as 1 to 3 reads "1 ~ 3rd"; any
@@ -190,8 +195,7 @@ public class RankingRewardRankingListItem : MonoBehaviour
         // The sum of scroll view and row y is the row's offset in the scroll view's parent space;
         // outside -350 to 250 the images are hidden.
         if (scrollView.transform.localPosition.y + base.gameObject.transform.localPosition.y < -350f || scrollView.transform.localPosition.y + base.gameObject.transform.localPosition.y > 250f) {
-            // This also reactivates ticket slots that setRewards left hidden, so while the row is
-            // in the band every ticket object is active, even for non-ticket rewards.
+            // Inside the band, search ticket icons are shown only in slots holding a search ticket.
             searchTicket1.gameObject.SetActive(false);
             searchTicket2.gameObject.SetActive(false);
             searchTicket3.gameObject.SetActive(false);
@@ -201,10 +205,10 @@ public class RankingRewardRankingListItem : MonoBehaviour
             characterImage3.gameObject.SetActive(false);
             characterImage4.gameObject.SetActive(false);
         } else {
-            searchTicket1.gameObject.SetActive(true);
-            searchTicket2.gameObject.SetActive(true);
-            searchTicket3.gameObject.SetActive(true);
-            searchTicket4.gameObject.SetActive(true);
+            searchTicket1.gameObject.SetActive(this.searchTicketSlots[0]);
+            searchTicket2.gameObject.SetActive(this.searchTicketSlots[1]);
+            searchTicket3.gameObject.SetActive(this.searchTicketSlots[2]);
+            searchTicket4.gameObject.SetActive(this.searchTicketSlots[3]);
             characterImage1.gameObject.SetActive(true);
             characterImage2.gameObject.SetActive(true);
             characterImage3.gameObject.SetActive(true);
@@ -315,6 +319,7 @@ public class RankingRewardRankingListItem : MonoBehaviour
                         }
                     );
                     this.searchTicket1.SetActive(true);
+                    this.searchTicketSlots[0] = true;
                     this.amountLabel1.text = "× " + masterItemModel.amount.ToString();
                 } else if (masterItemModel.type == 6) {
                     this.title1.SetActive(true);
@@ -363,6 +368,7 @@ public class RankingRewardRankingListItem : MonoBehaviour
                         }
                     );
                     this.searchTicket2.SetActive(true);
+                    this.searchTicketSlots[1] = true;
                     this.amountLabel2.text = "× " + masterItemModel.amount.ToString();
                 } else if (masterItemModel.type == 6) {
                     this.title2.SetActive(true);
@@ -411,6 +417,7 @@ public class RankingRewardRankingListItem : MonoBehaviour
                         }
                     );
                     this.searchTicket3.SetActive(true);
+                    this.searchTicketSlots[2] = true;
                     this.amountLabel3.text = "× " + masterItemModel.amount.ToString();
                 } else if (masterItemModel.type == 6) {
                     this.title3.SetActive(true);
@@ -459,6 +466,7 @@ public class RankingRewardRankingListItem : MonoBehaviour
                         }
                     );
                     this.searchTicket4.SetActive(true);
+                    this.searchTicketSlots[3] = true;
                     this.amountLabel4.text = "× " + masterItemModel.amount.ToString();
                 } else if (masterItemModel.type == 6) {
                     this.title4.SetActive(true);

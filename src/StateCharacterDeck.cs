@@ -48,10 +48,9 @@ public class StateCharacterDeck : SingletonMonoBehaviour<StateCharacterDeck>
     public void Awake()
     {
         if (this != Instance) {
-            Destroy(this);
+            Destroy(gameObject);
             return;
         }
-        DontDestroyOnLoad(gameObject);
     }
 
     void Start()

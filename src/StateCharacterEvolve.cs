@@ -62,15 +62,13 @@ public class StateCharacterEvolve : SingletonMonoBehaviour<StateCharacterEvolve>
 	/// </summary>
 	public void Awake()
 	{
-		// Only the registered instance survives; a duplicate removes just this component, and
-		// DontDestroyOnLoad is applied only to the surviving one.
+		// Only the registered instance survives; a duplicate destroys its own object, and the
+		// screen is not kept across scene loads.
 		if (this != SingletonMonoBehaviour<StateCharacterEvolve>.Instance)
 		{
-			Destroy(this);
+			Destroy(gameObject);
 			return;
 		}
-		 
-		DontDestroyOnLoad(gameObject);
 	}
 
 	/// <summary>

@@ -254,7 +254,7 @@ public class StateHeader : SingletonMonoBehaviour<StateHeader> {
 			return;
 		}
 		// Header taps are ignored while any of these dialogs is open.
-		if (SingletonMonoBehaviour<StateDialog>.Instance != null || SingletonMonoBehaviour<StateDialogYesNo>.Instance != null || SingletonMonoBehaviour<StateDialogWebView>.Instance != null || SingletonMonoBehaviour<StatePresent>.Instance != null || SingletonMonoBehaviour<StateDialogTransaction>.Instance != null) {
+		if (SingletonMonoBehaviour<StateDialog>.Instance != null || SingletonMonoBehaviour<StateDialogYesNo>.Instance != null || SingletonMonoBehaviour<StateDialogWebView>.Instance != null || SingletonMonoBehaviour<StateDialogGodDetail>.Instance != null || SingletonMonoBehaviour<StatePresent>.Instance != null || SingletonMonoBehaviour<StateDialogTransaction>.Instance != null) {
 			return;
 		}
 		// Also ignored while a press is in progress on the search screen.

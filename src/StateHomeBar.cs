@@ -332,9 +332,9 @@ public class StateHomeBar : SingletonMonoBehaviour<StateHomeBar> {
 	{
 		this.setAdButton ();
 		
-		// On closing the event menu only ranking and combo challenge are checked for the event
-		// balloon; travel is left out here, unlike in setEventButtons.
-		if(rankingAdballoon.activeSelf == true || comboChallengeAdballoon.activeSelf == true)
+		// On closing the event menu ranking, combo challenge and travel are checked for the event
+		// balloon, as in setEventButtons.
+		if(rankingAdballoon.activeSelf == true || comboChallengeAdballoon.activeSelf == true || travelAdballoon.activeSelf == true)
 		{
 			eventButtonAdballoon.SetActive(true);
 		}

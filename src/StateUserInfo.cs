@@ -309,12 +309,9 @@ public class StateUserInfo : SingletonMonoBehaviour<StateUserInfo> {
 			MasterTitleListModel.MasterTitleModel masterTitleModel;
 			masterTitleModel = SingletonMonoBehaviour<MasterTitleListModel>.Instance.Get(titleId);
 
-			// This newline-free text is overwritten two lines below, so the label ends up with the
-			// raw name.
+			// The title is shown on one line, as in TitleListItem and RankingListItem.
 			string text = masterTitleModel.name.Replace("\n", string.Empty);
 			titleLabel.text = text;
-
-			titleLabel.text = masterTitleModel.name;
 		} else {
 			// With titles owned but none chosen, the player is prompted to pick one.
 			if (0 < titleLength) {

@@ -84,11 +84,7 @@ public class UnityAdsManager : MonoBehaviour
         switch (result)
         {
             case ShowResult.Skipped:
-                if (action != null)
-                {
-                    action();
-                    action = null;
-                }
+                // A skipped video pays nothing: the reward action runs only for a finished one.
                 break;
             case ShowResult.Finished:
                 if (action != null)
