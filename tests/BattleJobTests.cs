@@ -271,6 +271,23 @@ public class BattleJobTests
 		}
 	}
 
+	// A number of the attacker's type multiplies the attack by 1.25: attack 100 at combo 5 with one
+	// match is ceil(150 × 1.25) = 188, then ±5% and the defence of 5 (type 2 on type 2 is neutral).
+	[Fact]
+	public void ATypeMatchMultipliesTheAttackBy125()
+	{
+		using (var game = new GameRun())
+		{
+			ToBattle(game);
+			var attack = StateQuestAttack.Instance;
+			attack.SetAttackModelQueue(new StateQuestAttack.AttackModel { attack = 100, characterPosition = 1, characterType = 2,
+				numberType1 = 2, numberType2 = 3, combo = 5, skillAttackWeight = 1f, skillHealWeight = 1f }, true);
+			for (int i = 0; i < 40 && attack.AttackFlag; i++)
+				game.Do("wait 0.25");
+			Assert.InRange(attack.GetLastDamage(), 179 - 5, 198 - 5);
+		}
+	}
+
 	// Skills: one still charging tells the turns left, a character with none says so (a charged one
 	// fires in PlayerWinsTheBattle); one whose level is past its turns (4 turns, level 5) is ready
 	// at once and again after it fires.

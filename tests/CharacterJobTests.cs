@@ -100,6 +100,28 @@ public class CharacterJobTests
 		}
 	}
 
+	// A server error on the team's save returns to the title with the team screen gone, and the
+	// screen opens again as new.
+	[Fact]
+	public void TeamScreenIsGoneAfterAServerError()
+	{
+		using (var game = new GameRun())
+		{
+			ToMenu(game);
+			game.Reply("character_deck_save", "{\"error\":\"3\"}");
+			string screen = game.Do("send StateCharacterMenu.CharacterDeckButtonEvent", "wait 3", "send StateCharacterDeck.OkButtonEvent", "wait 3", "screen");
+			Assert.Contains("StateDialog.message: 期間が過ぎました\\nタイトルに戻ります", screen);
+			screen = game.Do("send StateDialog.OkButtonEvent", "wait 1", "screen");
+			Assert.StartsWith("state: Title", screen);
+			Assert.DoesNotContain("StateCharacterDeck", screen);
+
+			ToMenu(game);
+			screen = game.Do("send StateCharacterMenu.CharacterDeckButtonEvent", "wait 3", "screen");
+			Assert.Contains("StateCharacterDeck.deckLabel: チーム 1 / 5", screen);
+			Assert.Single(EngineLoop.FindObjectsOfType(typeof(StateCharacterDeck)));
+		}
+	}
+
 	// J34: stock 1 is fed stock 8; the result dialog shows the stats before and after and counts
 	// the level up to the server's level.
 	[Fact]

@@ -113,7 +113,7 @@ public class MapJobTests
 	}
 
 	// South of the equator and west of Greenwich, the device's position is the player's, not the
-	// default one.
+	// default one: map_start sends it and the map image is centred on it.
 	[Fact]
 	public void NegativeCoordinatesAreThePlayersPosition()
 	{
@@ -123,6 +123,8 @@ public class MapJobTests
 			GameServer.Request mapStart = game.Server.Requests.Last(r => r.EndPoint == "map_start");
 			Assert.Equal("-22.9068", mapStart.Fields["latitude"]);
 			Assert.Equal("-43.1729", mapStart.Fields["longitude"]);
+			GameServer.Request map = game.Server.Requests.First(r => r.Path == "/maps/api/staticmap");
+			Assert.StartsWith("center=-22.9068,-43.1729&", map.Query);
 		}
 	}
 
@@ -151,8 +153,8 @@ public class MapJobTests
 		}
 	}
 
-	// J17: the quest costs more stamina than is left; one crystal refills it (stamina_save) and
-	// the player presses OK again.
+	// J17: the quest costs more stamina than is left; one crystal refills it (stamina_save, once
+	// however often Yes is tapped) and the player presses OK again.
 	[Fact]
 	public void PlayerRefillsStaminaWithACrystal()
 	{
@@ -166,8 +168,9 @@ public class MapJobTests
 
 			screen = game.Do("send StateQuestConfirm.OkButtonEvent", "screen");
 			Assert.Contains("StateDialogYesNo.message: クリスタル１個で\\nスタミナを回復する？\\n\\n2 → 34", screen);
-			screen = game.Do("send StateDialogYesNo.OkButtonEvent", "send StateDialogYesNo.destroy", "wait 1", "screen");
+			screen = game.Do("send StateDialogYesNo.OkButtonEvent", "send StateDialogYesNo.OkButtonEvent", "send StateDialogYesNo.destroy", "wait 1", "screen");
 			Assert.Equal("stamina_save", game.Calls().Last());
+			Assert.Single(game.Calls(), call => call == "stamina_save");
 			Assert.Contains("StateDialog.message: スタミナ回復！", screen);
 			Assert.Contains("StateHeader.staminaLabel: 34 / 34", screen);
 			Assert.Equal("11", Db("select crystal_free as v from user_map"));

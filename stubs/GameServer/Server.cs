@@ -23,6 +23,7 @@ namespace GameServer
 	{
 		public string Method;	// "POST", "GET", ...
 		public string Path;		// the URL path, without the query
+		public string Query;	// the URL query, unescaped, without '?' ("" when there is none)
 		public string EndPoint;	// the decrypted `p` of a POST; null for a GET or when `p` is missing
 		// Every form field: decrypted where it decrypts; the plain ones (os, version) as they are.
 		public Dictionary<string, string> Fields = new Dictionary<string, string>();
@@ -209,6 +210,7 @@ namespace GameServer
 			if (path.StartsWith("http://") || path.StartsWith("https://"))
 				path = new Uri(path).AbsolutePath;
 			request.Path = Uri.UnescapeDataString(path);
+			request.Query = query >= 0 ? Uri.UnescapeDataString(target.Substring(query + 1)) : "";
 
 			string contentType;
 			headers.TryGetValue("Content-Type", out contentType);
