@@ -195,7 +195,6 @@ public class RankingRewardRankingListItem : MonoBehaviour
         // The sum of scroll view and row y is the row's offset in the scroll view's parent space;
         // outside -350 to 250 the images are hidden.
         if (scrollView.transform.localPosition.y + base.gameObject.transform.localPosition.y < -350f || scrollView.transform.localPosition.y + base.gameObject.transform.localPosition.y > 250f) {
-            // Inside the band, search ticket icons are shown only in slots holding a search ticket.
             searchTicket1.gameObject.SetActive(false);
             searchTicket2.gameObject.SetActive(false);
             searchTicket3.gameObject.SetActive(false);
@@ -205,6 +204,7 @@ public class RankingRewardRankingListItem : MonoBehaviour
             characterImage3.gameObject.SetActive(false);
             characterImage4.gameObject.SetActive(false);
         } else {
+            // Inside the band, search ticket icons are shown only in slots holding a search ticket.
             searchTicket1.gameObject.SetActive(this.searchTicketSlots[0]);
             searchTicket2.gameObject.SetActive(this.searchTicketSlots[1]);
             searchTicket3.gameObject.SetActive(this.searchTicketSlots[2]);

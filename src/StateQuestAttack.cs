@@ -164,15 +164,10 @@ public class StateQuestAttack : SingletonMonoBehaviour<StateQuestAttack>
         if (enemy1FillAmountFlag == true)
         {
             // The gauge target is the share of HP still left: 1 − (max − current) / max. Example:
-            // max 1000 and hp 250 give 0.25. The max is the master hp, doubled in a subspecies
-            // quest as in StateQuestEnemy.PlusEnemyHP. The gauge drains at 2 per second until it
-            // reaches the target. Knock-down starts only after the drain ends, so the bar empties
-            // before the enemy falls.
-            int maxHp1 = SingletonMonoBehaviour<StateQuestEnemy>.Instance.masterEnemyModel1.hp;
-            if (SingletonMonoBehaviour<MasterQuestListModel>.Instance.IsSubspecies)
-            {
-                maxHp1 *= 2;
-            }
+            // max 1000 and hp 250 give 0.25; the max is doubled in a subspecies quest. The gauge
+            // drains at 2 per second until it reaches the target. Knock-down starts only after the
+            // drain ends, so the bar empties before the enemy falls.
+            int maxHp1 = SingletonMonoBehaviour<StateQuestEnemy>.Instance.GetMaxEnemyHP1();
             enemy1FillAmountAfter = 1f - (float)((float)maxHp1 - (float)SingletonMonoBehaviour<StateQuestEnemy>.Instance.enemyHp1) / (float)maxHp1;
             if (SingletonMonoBehaviour<StateQuestTutorial>.Instance.IsTutorial())
             {

@@ -384,6 +384,18 @@ public class StateQuestEnemy : SingletonMonoBehaviour<StateQuestEnemy>
 	}
 
 	/// <summary>
+	/// The maximum hp of slot 1: the master hp value, doubled in a subspecies quest.
+	/// </summary>
+	public int GetMaxEnemyHP1 ()
+	{
+		int maxHp1 = SingletonMonoBehaviour<StateQuestEnemy>.Instance.masterEnemyModel1.hp;
+		if (SingletonMonoBehaviour<MasterQuestListModel>.Instance.IsSubspecies) {
+			maxHp1 *= 2;
+		}
+		return maxHp1;
+	}
+
+	/// <summary>
 	/// A negative plus_hp deals damage. The result is clamped to the range 0 to the maximum hp,
 	/// which is the master hp value, doubled for slot 1 in a subspecies quest, and the gauge is
 	/// set to the ratio of the two. For example, hp 40 out of 200 gives a
@@ -395,10 +407,7 @@ public class StateQuestEnemy : SingletonMonoBehaviour<StateQuestEnemy>
 			enemyHp1 += plus_hp;
 
 			// 最大値との比較
-			int maxHp1 = SingletonMonoBehaviour<StateQuestEnemy>.Instance.masterEnemyModel1.hp;
-			if (SingletonMonoBehaviour<MasterQuestListModel>.Instance.IsSubspecies) {
-				maxHp1 *= 2;
-			}
+			int maxHp1 = GetMaxEnemyHP1 ();
 			if (maxHp1 < enemyHp1) {
 				enemyHp1 = maxHp1;
 			}
