@@ -122,19 +122,16 @@ public class StateCharacterEnhance : SingletonMonoBehaviour<StateCharacterEnhanc
     private bool onPress = false;
 
     /// <summary>
-    /// A second instance destroys only this component and returns before DontDestroyOnLoad, so only
-    /// the first instance persists across scene loads.
+    /// A second instance destroys its own object, and the screen is not kept across scene loads.
     /// </summary>
     public void Awake()
     {
         // シングルトン処理
         if (this != Instance)
         {
-            Destroy(this);
+            Destroy(gameObject);
             return;
         }
-        // 常駐されるオブジェクト
-        DontDestroyOnLoad(this.gameObject);
     }
 
     /// <summary>

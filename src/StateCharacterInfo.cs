@@ -182,14 +182,12 @@ public class StateCharacterInfo : SingletonMonoBehaviour<StateCharacterInfo>
 	/// </summary>
 	public void Awake()
 	{
-		// Duplicate instances remove only this component and return early.
+		// A duplicate destroys its own object; the popup is not kept across scene loads.
 		if (this != SingletonMonoBehaviour<StateCharacterInfo>.Instance)
 		{
-			Destroy(this);
+			Destroy(gameObject);
 			return;
 		}
-
-		DontDestroyOnLoad(gameObject);
 	}
 
 	/// <summary>

@@ -22,12 +22,10 @@ public class StateCharacterMenu : SingletonMonoBehaviour<StateCharacterMenu> {
 	/// </summary>
 	public void Awake() {
 		if(this != Instance){
-			// Only this component is destroyed, not its GameObject. The surviving instance
-			// persists across scene loads.
-			Destroy(this);
+			// A duplicate destroys its own object; the menu is not kept across scene loads.
+			Destroy(gameObject);
 			return;
 		}
-		DontDestroyOnLoad(gameObject);
 	}
 
 	void Start () {

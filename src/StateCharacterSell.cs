@@ -61,14 +61,12 @@ public class StateCharacterSell : SingletonMonoBehaviour<StateCharacterSell>
 		***********************/
 		public void Awake ()
 		{
-				// Only the registered singleton survives. A second copy removes just this
-				// component, so its GameObject stays in the scene.
+				// Only the registered singleton survives. A second copy destroys its own
+				// object, and the screen is not kept across scene loads.
 				if (this != SingletonMonoBehaviour<StateCharacterSell>.Instance) {
-						Destroy (this);
+						Destroy (gameObject);
 						return;
 				}
-				// This keeps the screen object alive across scene loads.
-				DontDestroyOnLoad (this.gameObject);
 		}
 
 		/***********************

@@ -113,12 +113,10 @@ public class StateComboChallengeResult : SingletonMonoBehaviour<StateComboChalle
         // 複数起動禁止
         if(this != SingletonMonoBehaviour<StateComboChallengeResult>.Instance)
         {
-            // Only the duplicate component is removed, not its GameObject; the kept instance
-            // survives scene loads.
-            Destroy(this);
+            // A duplicate destroys its own object; the screen is not kept across scene loads.
+            Destroy(gameObject);
             return;
         }
-        DontDestroyOnLoad(gameObject);
     }
     
     // Use this for initialization

@@ -2,8 +2,8 @@ using UnityEngine;
 using MiniJSON;
 
 /// <summary>
-/// Settings and misc menu screen. One instance survives scene loads, and each menu button opens a
-/// one-button web dialog for a fixed page.
+/// Settings and misc menu screen. One instance is kept, and each menu button opens a one-button
+/// web dialog for a fixed page.
 /// </summary>
 public class StateEtcMenu : SingletonMonoBehaviour<StateEtcMenu> {
     [SerializeField]
@@ -13,11 +13,10 @@ public class StateEtcMenu : SingletonMonoBehaviour<StateEtcMenu> {
     public void Awake() {
         // よそのStateオブジェクトなら削除
         if (this != SingletonMonoBehaviour<StateEtcMenu>.Instance) {
-            // A duplicate copy removes only this component and leaves its GameObject in the scene.
-            Destroy(this);
+            // A duplicate destroys its own object; the menu is not kept across scene loads.
+            Destroy(gameObject);
             return;
         }
-        DontDestroyOnLoad(gameObject);
     }
     
     private void Start() {

@@ -63,11 +63,9 @@ public class StatePoint : SingletonMonoBehaviour<StatePoint> {
 	// Awake
 
 	public void Awake(){
-		// A duplicate instance removes only this component, leaving its GameObject in the scene.
+		// A duplicate instance destroys its own object; the screen is not kept across scene loads.
 		if (this != SingletonMonoBehaviour<StatePoint>.Instance) {
-			Destroy(this);
-		} else {
-			GameObject.DontDestroyOnLoad(gameObject);
+			Destroy(gameObject);
 		}
 	}
 

@@ -197,17 +197,16 @@ using Garveto;
 		}
 
 		/// <summary>
-		/// Keeps one instance that survives scene loads. Any later copy removes only this component
-		/// and returns before DontDestroyOnLoad, so the first instance is never marked twice.
+		/// Keeps one instance; any later copy destroys its own object. The screen is not kept
+		/// across scene loads.
 		/// </summary>
 		public void Awake()
 		{
 			if (this != SingletonMonoBehaviour<StateQuestResult>.Instance)
 			{
-				UnityEngine.Object.Destroy(this);
+				UnityEngine.Object.Destroy(base.gameObject);
 				return;
 			}
-			UnityEngine.Object.DontDestroyOnLoad(base.gameObject);
 		}
 
 		private void Start()

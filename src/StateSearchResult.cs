@@ -170,16 +170,15 @@ public class StateSearchResult : SingletonMonoBehaviour<StateSearchResult>
 	private System.Action<P31Error> facebookLoginFailed;
 
 	/// <summary>
-	/// Only the first instance survives and persists across scene loads. Any later copy removes
-	/// itself.
+	/// Only the first instance survives; it is not kept across scene loads. Any later copy
+	/// destroys its own object.
 	/// </summary>
 	public void Awake()
 	{
 		if (this != SingletonMonoBehaviour<StateSearchResult>.Instance) {
-			Destroy (this);
+			Destroy (gameObject);
 			return;
 		}
-		DontDestroyOnLoad(this.gameObject);
 	}
 
 	void Start ()

@@ -18,11 +18,9 @@ public class StateShop : SingletonMonoBehaviour<StateShop>
 	{
 		if (this != SingletonMonoBehaviour<StateShop>.Instance)
 		{
-			Destroy(this);
+			Destroy(gameObject);
 			return;
 		}
-
-		DontDestroyOnLoad(gameObject);
 	}
 
 	private void Start()
