@@ -207,9 +207,7 @@ public class BattleJobTests
 		using (var game = new GameRun())
 		{
 			game.ToHome();
-			game.Do("send StateHomeBar.EventButtonEvent", "send StateHomeBar.TravelButtonEvent", "send TravelParent#1.PressEvent",
-				"send TravelChild.PressEvent", "wait 1", "send StateQuestConfirm.OkButtonEvent",
-				"send StateQuestConfirmDeck.OkButtonEvent", "wait 1", "send StateQuestConfirmDeck.destroy", "wait 3");
+			game.Do(Travel);
 			Assert.Contains("StateQuestEnemy.enemyName1: クサボウ", Until(game, QuestState.MyTurn));
 
 			Fight(game);
@@ -226,14 +224,47 @@ public class BattleJobTests
 			Assert.Equal(clearTime.ToString(), sent["clear_time"]);
 			Assert.Equal(120, UserTravelListModel.Instance.Get(1, 10).clearTime);
 
-			game.Do("send StateDialogGet.OkButtonEvent", "send StateDialogGet.destroy", "touch", "wait 1", "release",
-				"send StateQuestResult.OnPress", "wait 1", "send StateQuestResult.OnPress", "wait 1", "send StateQuestResult.OnPress", "wait 1",
-				"send StateQuestResult.OnPress", "send StateQuestResult.OnPress");
+			game.Do(TravelResult);
 			Assert.Contains("StateDialogGet.message: 今日はじめての\\nおでかけボーナス！", game.Screen());
 			screen = game.Do("send StateDialogGet.OkButtonEvent", "send StateDialogGet.destroy", "send StateQuestResult.OnPress", "wait 3", "screen");
 			Assert.StartsWith("state: Home", screen);
 			Assert.Equal("home_start", game.Calls().Last());
 			Assert.Equal(0, MasterTravelListModel.Instance.stockMasterTravelModel.travelId);
+		}
+	}
+
+	// The home bar's first travel, up to its battle.
+	static readonly string[] Travel = { "send StateHomeBar.EventButtonEvent", "send StateHomeBar.TravelButtonEvent", "send TravelParent#1.PressEvent",
+		"send TravelChild.PressEvent", "wait 1", "send StateQuestConfirm.OkButtonEvent",
+		"send StateQuestConfirmDeck.OkButtonEvent", "wait 1", "send StateQuestConfirmDeck.destroy", "wait 3" };
+
+	// A travel's result, from its first dialog up to the day's first-travel bonus.
+	static readonly string[] TravelResult = { "send StateDialogGet.OkButtonEvent", "send StateDialogGet.destroy", "touch", "wait 1", "release",
+		"send StateQuestResult.OnPress", "wait 1", "send StateQuestResult.OnPress", "wait 1", "send StateQuestResult.OnPress", "wait 1",
+		"send StateQuestResult.OnPress", "send StateQuestResult.OnPress" };
+
+	// A server error on the way home from a travel's result returns to the title with nothing of
+	// the result over it, and the next travel's result goes on to Home.
+	[Fact]
+	public void ResultScreenIsGoneAfterAServerError()
+	{
+		using (var game = new GameRun())
+		{
+			string reply = File.ReadAllText(Path.Combine(game.ServerData, "home_start.json"));
+			string[] toHome = TravelResult.Concat(new[] { "send StateDialogGet.OkButtonEvent", "send StateDialogGet.destroy", "send StateQuestResult.OnPress", "wait 3" }).ToArray();
+			for (int round = 0; round < 2; round++)
+			{
+				game.ToHome();
+				game.Do(Travel);
+				Until(game, QuestState.MyTurn);
+				Fight(game);
+				Pass(game, 3);
+				if (round == 0) game.Reply("home_start", "{\"error\":\"3\"}");
+				string screen = game.Do(toHome.Concat(new[] { round == 0 ? "send StateDialog.OkButtonEvent" : "wait 1", "wait 1", "screen" }).ToArray());
+				game.Reply("home_start", reply);
+				Assert.StartsWith(round == 0 ? "state: Title" : "state: Home", screen);
+				Assert.DoesNotContain("StateQuestResult", screen);
+			}
 		}
 	}
 

@@ -179,6 +179,29 @@ public class CraneJobTests
 		}
 	}
 
+	// A server error on sharing returns to the title with nothing of the result over it; the next
+	// draw's result opens as one working copy.
+	[Fact]
+	public void ResultIsGoneAfterAServerError()
+	{
+		using (var game = new GameRun())
+		{
+			ToCrane(game);
+			game.Reply("search_share", "{\"error\":\"3\"}");
+			string screen = game.Do("send StateSearch.RightButtonEvent", "send StateSearch.SearchSelectRightEndEvent", "send StateSearch.UpperButtonEvent", "wait 2",
+				"send StateSearch.CraneAnimationEndEvent", "wait 4", "send StateSearchResult.PressEvent", "send StateSearchResult.SkillChangeCenter",
+				"send StateSearchResult.TwitterPressEvent", "wait 1", "send StateDialog.OkButtonEvent", "wait 1", "screen");
+			Assert.StartsWith("state: Title", screen);
+			Assert.DoesNotContain("StateSearchResult", screen);
+
+			game.ToHome();
+			screen = game.Do("send StateLoginBonus.TouchEvent", "send StateLoginBonus.destroy", "wait 1", "send StateDialogWebView.OkButtonEvent", "wait 1",
+				"send StateFooter.SearchEvent", "wait 3", "send StateSearch.UpperButtonEvent", "wait 2", "send StateSearch.CraneAnimationEndEvent", "wait 4", "screen");
+			Assert.Contains("StateSearchResult.nameLabel: ヨルノコ", screen);
+			Assert.Single(EngineLoop.FindObjectsOfType(typeof(StateSearchResult)));
+		}
+	}
+
 	// Costs: miles and crystals are counted against cost x plays. The crystal crane counts paid
 	// and free crystals together; the special crystal crane counts paid crystals only. A refusal
 	// sends nothing and lets the player try again.

@@ -279,6 +279,28 @@ public class EventJobTests
 		}
 	}
 
+	// A server error on the way home from the result returns to the title with nothing of the
+	// result over it.
+	[Fact]
+	public void ComboChallengeResultIsGoneAfterAServerError()
+	{
+		using (var game = new GameRun())
+		{
+			ToComboChallenge(game);
+			game.Do("send StateComboChallenge.ComboChallengeButtonEvent", "wait 3", "send StateQuestConfirm.OkButtonEvent", "wait 3",
+				"send StateQuestConfirmDeck.OkButtonEvent", "wait 5");
+			BattleJobTests.Fight(game);
+			BattleJobTests.Pass(game, 3);
+			game.Reply("home_start", "{\"error\":\"3\"}");
+			string screen = game.Do("wait 3", "send StateComboChallengeResult.BaloonAnimationEndEvent", "wait 3",
+				"send StateDialogGet.OkButtonEvent", "send StateDialogGet.destroy", "wait 1", "send StateDialogGet.OkButtonEvent", "send StateDialogGet.destroy", "wait 1",
+				"send StateDialogGet.OkButtonEvent", "send StateDialogGet.destroy", "wait 1", "send StateComboChallengeResult.ComboChallengeResultEnd", "wait 3",
+				"send StateDialog.OkButtonEvent", "wait 1", "screen");
+			Assert.StartsWith("state: Title", screen);
+			Assert.DoesNotContain("StateComboChallengeResult", screen);
+		}
+	}
+
 	// No event in schedule: the event menu says when to come back, and nothing is asked of the
 	// server; an event not yet open counts as none, as does one already closed.
 	[Fact]

@@ -55,6 +55,14 @@ public class ShopEtcJobTests
 			Assert.Equal("shop_save", game.Calls().Last());
 			Assert.Equal("2", game.Server.Requests.Last().Fields["shop_id"]);
 			Assert.Equal(8, UserMapModel.Instance.Get(true).crystal);
+
+			// A server error on the next purchase returns to the title with nothing of the shop over it.
+			UnityEngine.Purchasing.UnityPurchasing.ApproveNextPurchaseForTest();
+			game.Reply("shop_save", "{\"error\":\"3\"}");
+			screen = game.Do("send StateDialogGet.OkButtonEvent", "send StateDialogGet.destroy", "send StateShop.BuyCrystalEvent2",
+				"send StateDialogTransaction.OkButtonEvent", "send StateDialogTransaction.destroy", "wait 1", "send StateDialog.OkButtonEvent", "wait 1", "screen");
+			Assert.StartsWith("state: Title", screen);
+			Assert.DoesNotContain("StateShop", screen);
 		}
 	}
 
@@ -134,6 +142,12 @@ public class ShopEtcJobTests
 			Assert.DoesNotContain("StateTransfer", screen);
 			Assert.Contains("StateName.nameLabel: たびびと", screen);
 			Assert.Contains("StateName.input: にゅうりょく", screen);
+
+			// A transfer from this menu starts the game again at the title, with nothing of the menu over it.
+			screen = game.Do("send StateName.CancelButtonEvent", "send StateName.destroy", "send StateEtcMenu.TransferPressEvent", "wait 1",
+				"type StateTransfer.input LM7K2Q9XA4", "send StateTransfer.OkButtonEvent", "wait 1", "send StateDialog.OkButtonEvent", "wait 1", "screen");
+			Assert.StartsWith("state: Title", screen);
+			Assert.Empty(EngineLoop.FindObjectsOfType(typeof(StateEtcMenu)));
 		}
 	}
 
@@ -222,7 +236,9 @@ public class ShopEtcJobTests
 			Assert.Contains("StateDialog.message: バージョンが更新されました\\nストアで更新してください", screen);
 			Assert.Equal(4800, UserMapModel.Instance.Get(true).point);
 			Assert.Null(Application.OpenedURL);
-			Assert.StartsWith("state: Title", game.Do("send StateDialog.OkButtonEvent", "wait 1", "screen"));
+			screen = game.Do("send StateDialog.OkButtonEvent", "wait 1", "screen");
+			Assert.StartsWith("state: Title", screen);
+			Assert.DoesNotContain("StatePoint", screen);
 			Assert.Equal("https://goo.gl/m13xX2", Application.OpenedURL);
 
 			string json = File.ReadAllText(Path.Combine(GameRun.ShippedData(), "home_start.json"));
