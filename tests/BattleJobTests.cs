@@ -250,21 +250,22 @@ public class BattleJobTests
 	{
 		using (var game = new GameRun())
 		{
-			string reply = File.ReadAllText(Path.Combine(game.ServerData, "home_start.json"));
 			string[] toHome = TravelResult.Concat(new[] { "send StateDialogGet.OkButtonEvent", "send StateDialogGet.destroy", "send StateQuestResult.OnPress", "wait 3" }).ToArray();
-			for (int round = 0; round < 2; round++)
+			Action toResult = () =>
 			{
 				game.ToHome();
 				game.Do(Travel);
 				Until(game, QuestState.MyTurn);
 				Fight(game);
 				Pass(game, 3);
-				if (round == 0) game.Reply("home_start", "{\"error\":\"3\"}");
-				string screen = game.Do(toHome.Concat(new[] { round == 0 ? "send StateDialog.OkButtonEvent" : "wait 1", "wait 1", "screen" }).ToArray());
-				game.Reply("home_start", reply);
-				Assert.StartsWith(round == 0 ? "state: Title" : "state: Home", screen);
-				Assert.DoesNotContain("StateQuestResult", screen);
-			}
+			};
+			toResult();
+			game.ErrorToTitle("home_start", "StateQuestResult", toHome);
+
+			toResult();
+			string screen = game.Do(toHome.Concat(new[] { "wait 1", "screen" }).ToArray());
+			Assert.StartsWith("state: Home", screen);
+			Assert.DoesNotContain("StateQuestResult", screen);
 		}
 	}
 

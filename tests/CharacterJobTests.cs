@@ -108,31 +108,14 @@ public class CharacterJobTests
 		using (var game = new GameRun())
 		{
 			ToMenu(game);
-			game.Reply("character_deck_save", "{\"error\":\"3\"}");
-			string screen = game.Do("send StateCharacterMenu.CharacterDeckButtonEvent", "wait 3", "send StateCharacterDeck.OkButtonEvent", "wait 3", "screen");
-			Assert.Contains("StateDialog.message: 期間が過ぎました\\nタイトルに戻ります", screen);
-			screen = game.Do("send StateDialog.OkButtonEvent", "wait 1", "screen");
-			Assert.StartsWith("state: Title", screen);
-			Assert.DoesNotContain("StateCharacterDeck", screen);
+			game.ErrorToTitle("character_deck_save", "StateCharacterDeck", "send StateCharacterMenu.CharacterDeckButtonEvent", "wait 3",
+				"send StateCharacterDeck.OkButtonEvent", "wait 3");
 
 			ToMenu(game);
-			screen = game.Do("send StateCharacterMenu.CharacterDeckButtonEvent", "wait 3", "screen");
+			string screen = game.Do("send StateCharacterMenu.CharacterDeckButtonEvent", "wait 3", "screen");
 			Assert.Contains("StateCharacterDeck.deckLabel: チーム 1 / 5", screen);
 			Assert.Single(EngineLoop.FindObjectsOfType(typeof(StateCharacterDeck)));
 		}
-	}
-
-	// A server error (error 3) from an end point after the steps; its OK loads the scene again
-	// for the title, which shows nothing of that screen. The end point's reply is put back.
-	static void ErrorToTitle(GameRun game, string endPoint, string screenClass, params string[] steps)
-	{
-		string reply = File.ReadAllText(Path.Combine(game.ServerData, endPoint + ".json"));
-		game.Reply(endPoint, "{\"error\":\"3\"}");
-		game.Do(steps);
-		string screen = game.Do("send StateDialog.OkButtonEvent", "wait 1", "screen");
-		game.Reply(endPoint, reply);
-		Assert.StartsWith("state: Title", screen);
-		Assert.DoesNotContain(screenClass, screen);
 	}
 
 	// The menu, the info, the enhance and the sell screens are not kept over the title either,
@@ -144,36 +127,34 @@ public class CharacterJobTests
 		using (var game = new GameRun())
 		{
 			ToMenu(game);
-			ErrorToTitle(game, "character_capacity_save", "StateCharacterMenu", "send StateCharacterMenu.CharacterExpandButtonEvent", "wait 1",
+			game.ErrorToTitle("character_capacity_save", "StateCharacterMenu", "send StateCharacterMenu.CharacterExpandButtonEvent", "wait 1",
 				"send StateDialogTransaction.OkButtonEvent", "send StateDialogTransaction.destroy", "wait 2");
 			ToMenu(game);
 			Assert.StartsWith("state: CharacterDeck", game.Do("send StateCharacterMenu.CharacterDeckButtonEvent", "wait 3", "screen"));
 
-			ErrorToTitle(game, "lock_save", "StateCharacterInfo", "send StateCharacterDeck.Character1ButtonEvent", "wait 3",
-				"send CharacterListItem#1.OnPress", "wait 2", "send StateCharacterInfo.LockPressEvent", "wait 1");
+			string[] toInfo = { "send StateCharacterDeck.Character1ButtonEvent", "wait 3", "send CharacterListItem#1.OnPress", "wait 2" };
+			game.ErrorToTitle("lock_save", "StateCharacterInfo", toInfo.Concat(new[] { "send StateCharacterInfo.LockPressEvent", "wait 1" }).ToArray());
 			ToMenu(game);
-			string screen = game.Do("send StateCharacterMenu.CharacterDeckButtonEvent", "wait 3", "send StateCharacterDeck.Character1ButtonEvent", "wait 3",
-				"send CharacterListItem#1.OnPress", "wait 2", "screen");
+			string screen = game.Do(new[] { "send StateCharacterMenu.CharacterDeckButtonEvent", "wait 3" }.Concat(toInfo).Concat(new[] { "screen" }).ToArray());
 			Assert.Contains("StateCharacterInfo.nameLabel: ヒノコ", screen);
 			Assert.Single(EngineLoop.FindObjectsOfType(typeof(StateCharacterInfo)));
 			game.Do("send StateCharacterInfo.PressEvent", "wait 1", "send StateCharacterList.BackButtonEvent", "wait 3", "send StateCharacterDeck.BackButtonEvent", "wait 3");
 
-			string[] toEnhance = Tap(1).Concat(new[] { "wait 2", "send StateCharacterEnhance.OnPressMaterialCharacter1", "wait 3" }).Concat(Tap(8))
+			string[] toEnhance = new[] { "send StateCharacterMenu.CharacterEnhanceButtonEvent", "wait 3", "send StateCharacterEnhance.OnPressEnhanceCharacter", "wait 3" }
+				.Concat(Tap(1)).Concat(new[] { "wait 2", "send StateCharacterEnhance.OnPressMaterialCharacter1", "wait 3" }).Concat(Tap(8))
 				.Concat(new[] { "send StateCharacterList.OKButtonEvent", "wait 3" }).ToArray();
-			game.Do("send StateCharacterMenu.CharacterEnhanceButtonEvent", "wait 3", "send StateCharacterEnhance.OnPressEnhanceCharacter", "wait 3");
-			ErrorToTitle(game, "character_enhance_save", "StateCharacterEnhance", toEnhance.Concat(new[] { "send StateCharacterEnhance.OkButtonEvent", "wait 5" }).ToArray());
+			game.ErrorToTitle("character_enhance_save", "StateCharacterEnhance", toEnhance.Concat(new[] { "send StateCharacterEnhance.OkButtonEvent", "wait 5" }).ToArray());
 			ToMenu(game);
-			game.Do("send StateCharacterMenu.CharacterEnhanceButtonEvent", "wait 3", "send StateCharacterEnhance.OnPressEnhanceCharacter", "wait 3");
 			screen = game.Do(toEnhance.Concat(new[] { "screen" }).ToArray());
 			Assert.Contains("StateCharacterEnhance.enhancePoint: 120", screen);
 			Assert.Single(EngineLoop.FindObjectsOfType(typeof(StateCharacterEnhance)));
 
-			string[] toSell = new[] { "send StateCharacterSell.OnPressCharacter1", "wait 3" }.Concat(Tap(8))
-				.Concat(new[] { "send StateCharacterList.OKButtonEvent", "wait 3" }).ToArray();
-			game.Do("send StateCharacterEnhance.BackButtonEvent", "wait 3", "send StateCharacterMenu.CharacterSellButtonEvent", "wait 3");
-			ErrorToTitle(game, "character_sell_save", "StateCharacterSell", toSell.Concat(new[] { "send StateCharacterSell.OkButtonEvent", "wait 2" }).ToArray());
+			string[] toSell = new[] { "send StateCharacterMenu.CharacterSellButtonEvent", "wait 3", "send StateCharacterSell.OnPressCharacter1", "wait 3" }
+				.Concat(Tap(8)).Concat(new[] { "send StateCharacterList.OKButtonEvent", "wait 3" }).ToArray();
+			game.Do("send StateCharacterEnhance.BackButtonEvent", "wait 3");
+			game.ErrorToTitle("character_sell_save", "StateCharacterSell", toSell.Concat(new[] { "send StateCharacterSell.OkButtonEvent", "wait 2" }).ToArray());
 			ToMenu(game);
-			screen = game.Do(new[] { "send StateCharacterMenu.CharacterSellButtonEvent", "wait 3" }.Concat(toSell).Concat(new[] { "screen" }).ToArray());
+			screen = game.Do(toSell.Concat(new[] { "screen" }).ToArray());
 			Assert.Contains("StateCharacterSell.sellPointLabel: 50", screen);
 			Assert.Single(EngineLoop.FindObjectsOfType(typeof(StateCharacterSell)));
 		}

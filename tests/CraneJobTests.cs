@@ -187,16 +187,12 @@ public class CraneJobTests
 		using (var game = new GameRun())
 		{
 			ToCrane(game);
-			game.Reply("search_share", "{\"error\":\"3\"}");
-			string screen = game.Do("send StateSearch.RightButtonEvent", "send StateSearch.SearchSelectRightEndEvent", "send StateSearch.UpperButtonEvent", "wait 2",
-				"send StateSearch.CraneAnimationEndEvent", "wait 4", "send StateSearchResult.PressEvent", "send StateSearchResult.SkillChangeCenter",
-				"send StateSearchResult.TwitterPressEvent", "wait 1", "send StateDialog.OkButtonEvent", "wait 1", "screen");
-			Assert.StartsWith("state: Title", screen);
-			Assert.DoesNotContain("StateSearchResult", screen);
+			game.ErrorToTitle("search_share", "StateSearchResult", "send StateSearch.RightButtonEvent", "send StateSearch.SearchSelectRightEndEvent",
+				"send StateSearch.UpperButtonEvent", "wait 2", "send StateSearch.CraneAnimationEndEvent", "wait 4", "send StateSearchResult.PressEvent",
+				"send StateSearchResult.SkillChangeCenter", "send StateSearchResult.TwitterPressEvent", "wait 1");
 
-			game.ToHome();
-			screen = game.Do("send StateLoginBonus.TouchEvent", "send StateLoginBonus.destroy", "wait 1", "send StateDialogWebView.OkButtonEvent", "wait 1",
-				"send StateFooter.SearchEvent", "wait 3", "send StateSearch.UpperButtonEvent", "wait 2", "send StateSearch.CraneAnimationEndEvent", "wait 4", "screen");
+			ToCrane(game);
+			string screen = game.Do("send StateSearch.UpperButtonEvent", "wait 2", "send StateSearch.CraneAnimationEndEvent", "wait 4", "screen");
 			Assert.Contains("StateSearchResult.nameLabel: ヨルノコ", screen);
 			Assert.Single(EngineLoop.FindObjectsOfType(typeof(StateSearchResult)));
 		}

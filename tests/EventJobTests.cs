@@ -291,13 +291,9 @@ public class EventJobTests
 				"send StateQuestConfirmDeck.OkButtonEvent", "wait 5");
 			BattleJobTests.Fight(game);
 			BattleJobTests.Pass(game, 3);
-			game.Reply("home_start", "{\"error\":\"3\"}");
-			string screen = game.Do("wait 3", "send StateComboChallengeResult.BaloonAnimationEndEvent", "wait 3",
+			game.ErrorToTitle("home_start", "StateComboChallengeResult", "wait 3", "send StateComboChallengeResult.BaloonAnimationEndEvent", "wait 3",
 				"send StateDialogGet.OkButtonEvent", "send StateDialogGet.destroy", "wait 1", "send StateDialogGet.OkButtonEvent", "send StateDialogGet.destroy", "wait 1",
-				"send StateDialogGet.OkButtonEvent", "send StateDialogGet.destroy", "wait 1", "send StateComboChallengeResult.ComboChallengeResultEnd", "wait 3",
-				"send StateDialog.OkButtonEvent", "wait 1", "screen");
-			Assert.StartsWith("state: Title", screen);
-			Assert.DoesNotContain("StateComboChallengeResult", screen);
+				"send StateDialogGet.OkButtonEvent", "send StateDialogGet.destroy", "wait 1", "send StateComboChallengeResult.ComboChallengeResultEnd", "wait 3");
 		}
 	}
 

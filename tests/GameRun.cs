@@ -81,6 +81,20 @@ public sealed class GameRun : IDisposable
 		File.WriteAllText(Path.Combine(ServerData, endPoint + ".json"), json);
 	}
 
+	/// <summary>A server error (error 3) from the end point during the steps: its dialog says so,
+	/// and its OK loads the scene again for the title, which shows nothing of screenClass. The end
+	/// point's reply is put back.</summary>
+	public void ErrorToTitle(string endPoint, string screenClass, params string[] steps)
+	{
+		string reply = File.ReadAllText(Path.Combine(ServerData, endPoint + ".json"));
+		Reply(endPoint, "{\"error\":\"3\"}");
+		Assert.Contains("StateDialog.message: 期間が過ぎました\\nタイトルに戻ります", Do(steps.Concat(new[] { "screen" }).ToArray()));
+		string screen = Do("send StateDialog.OkButtonEvent", "wait 1", "screen");
+		Reply(endPoint, reply);
+		Assert.StartsWith("state: Title", screen);
+		Assert.DoesNotContain(screenClass, screen);
+	}
+
 	/// <summary>The end points the game called, in order.</summary>
 	public string[] Calls()
 	{

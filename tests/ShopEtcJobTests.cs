@@ -58,11 +58,8 @@ public class ShopEtcJobTests
 
 			// A server error on the next purchase returns to the title with nothing of the shop over it.
 			UnityEngine.Purchasing.UnityPurchasing.ApproveNextPurchaseForTest();
-			game.Reply("shop_save", "{\"error\":\"3\"}");
-			screen = game.Do("send StateDialogGet.OkButtonEvent", "send StateDialogGet.destroy", "send StateShop.BuyCrystalEvent2",
-				"send StateDialogTransaction.OkButtonEvent", "send StateDialogTransaction.destroy", "wait 1", "send StateDialog.OkButtonEvent", "wait 1", "screen");
-			Assert.StartsWith("state: Title", screen);
-			Assert.DoesNotContain("StateShop", screen);
+			game.ErrorToTitle("shop_save", "StateShop", "send StateDialogGet.OkButtonEvent", "send StateDialogGet.destroy", "send StateShop.BuyCrystalEvent2",
+				"send StateDialogTransaction.OkButtonEvent", "send StateDialogTransaction.destroy", "wait 1");
 		}
 	}
 
